@@ -1,7 +1,7 @@
 using DBUtility;
 using LTP.Common;
 using Model;
-using Model.AccessLog;
+using static Model.AccessLog;
 using Model.ElveDor;
 using Newtonsoft.Json;
 using RestSharp;

@@ -1,0 +1,8 @@
+namespace Model
+{
+    /// <summary>Terminal product families.</summary>
+    public enum EnuMachinesProduct
+    {
+        Gz
+    }
+}
