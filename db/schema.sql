@@ -14,7 +14,7 @@ CREATE TABLE dbo.Machines (
     devTypeUse varchar(20),
     inout int,
     PZNO varchar(50),
-    EnableFk bit,
+    EnableFk int,
     Deleted bit,
     CNTTimes datetime,
     edition varchar(100),
@@ -260,7 +260,7 @@ CREATE TABLE dbo.wmMjDevice (
     devType int,
     MachineNumber int,
     MachineAlias varchar(100),
-    EnableFk bit
+    EnableFk int
 )
 GO
 
