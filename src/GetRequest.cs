@@ -430,7 +430,7 @@ namespace DAL
 
                         if (sn.StartsWith("P") && sn.Length > 10)
                         {
-                            model.ic = txt_icNumber.Length != 10 ? txt_icNumber : txt_icNumber.Trim('0');//去前面的0
+                            model.ic = txt_icNumber.Length != 10 ? txt_icNumber : txt_icNumber.TrimStart('0');//去前面的0
                         }
                         else
                         {
@@ -531,7 +531,7 @@ namespace DAL
                         txt_icNumber = dt.Rows[i]["IC"].ToString().Trim();
                         if (sn.StartsWith("P") && sn.Length > 10)
                         {
-                            model.ic = txt_icNumber.Length != 10 ? txt_icNumber : txt_icNumber.Trim('0');//去前面的0
+                            model.ic = txt_icNumber.Length != 10 ? txt_icNumber : txt_icNumber.TrimStart('0');//去前面的0
                         }
                         else
                         {
@@ -645,7 +645,7 @@ namespace DAL
                         model.phone = dt.Rows[i]["phone"].ToString();
                         if (sn.StartsWith("P") && sn.Length > 10)
                         {
-                            model.ic = txt_icNumber.Length != 10 ? txt_icNumber : txt_icNumber.Trim('0');//去前面的0
+                            model.ic = txt_icNumber.Length != 10 ? txt_icNumber : txt_icNumber.TrimStart('0');//去前面的0
                         }
                         else
                         {
