@@ -541,9 +541,8 @@ namespace DAL.ElveDor
                         string jsonResult = GenHttpJson(postUrl, jsonData);
                         mBase = JsonConvert.DeserializeObject<Model.ElveDorAst.RequestBackBase>(jsonResult);
 
-                        // Here success is taken from state 0, unlike the other methods, which
-                        // treat 1 as success.
-                        if (mBase.state == 0)
+                        //1成功 0失败
+                        if (mBase.state == 1)
                         {
                             Updata(1, comid, "远程关闸成功");
                         }
