@@ -451,7 +451,7 @@ namespace SqlServerStandIn
                     {
                         string name = "\"" + r.GetString(0).Replace("\"", "\"\"") + "\"", type = r.GetString(1).ToLowerInvariant();
                         if (type.EndsWith(" identity")) identity = name;
-                        else if (type.Contains("date") || type.Contains("time")) dates.Add($"{name} = CASE WHEN typeof({name}) = 'text' THEN coalesce(strftime('%Y-%m-%d %H:%M:%f', {name}), {name}) ELSE {name} END");
+                        else if (type.Contains("date") || type.Contains("time")) dates.Add($"{name} = CASE WHEN typeof({name}) = 'text' THEN coalesce(strftime('%Y-%m-%d %H:%M:%f', {name}), tsql_datetime({name})) ELSE {name} END");
                     }
             }
             string q = "\"" + table.Replace("\"", "\"\"") + "\"", trg = $"{schema}.\"tsql_{table.Replace("\"", "")}";

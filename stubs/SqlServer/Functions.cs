@@ -13,6 +13,7 @@ namespace SqlServerStandIn
         {
             foreach (var t in new[] { typeof(DateDiff), typeof(DateAdd), typeof(ConvertStyle), typeof(CharIndex2), typeof(CharIndex3), typeof(Right), typeof(NewId) })
                 SqliteFunction.RegisterFunction(t);
+            SqliteFunction.RegisterFunction(typeof(DateText));
         }
 
         static readonly string[] Formats = { "yyyy-MM-dd HH:mm:ss.fff", "yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd HH:mm", "yyyy-MM-dd",
@@ -149,6 +150,13 @@ namespace SqlServerStandIn
                 string s = Convert.ToString(a[0], CultureInfo.InvariantCulture); int n = Math.Max(0, Convert.ToInt32(a[1]));
                 return n >= s.Length ? s : s.Substring(s.Length - n);
             }
+        }
+
+        /// <summary>tsql_datetime(text): other date text as SQL Server reads it into a datetime column (e.g. '05/01/2024 08:00:00', month first), in the stored form.</summary>
+        [SqliteFunction(Name = "tsql_datetime", Arguments = 1, FuncType = FunctionType.Scalar)]
+        class DateText : SqliteFunction
+        {
+            public override object Invoke(object[] a) => ParseDate(a[0]) is DateTime d ? d.ToString(Engine.DateFormat, CultureInfo.InvariantCulture) : a[0];
         }
 
         [SqliteFunction(Name = "tsql_newid", Arguments = 0, FuncType = FunctionType.Scalar)]

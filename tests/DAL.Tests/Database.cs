@@ -48,6 +48,7 @@ namespace DAL.Tests
             Settings["FaceCyMustPhoto"] = "0";
             WriteSettings();
             Load("HRServer");
+            Load("HL");
         }
 
         public static string ConnectionString(string database)
@@ -105,7 +106,7 @@ namespace DAL.Tests
                 w.WriteLine("<?xml version=\"1.0\"?><configuration><appSettings>");
                 foreach (KeyValuePair<string, string> s in Settings)
                     w.WriteLine("<add key=\"{0}\" value=\"{1}\"/>", s.Key, System.Security.SecurityElement.Escape(s.Value));
-                w.WriteLine("</appSettings></configuration>");
+                w.WriteLine("</appSettings><connectionStrings><add name=\"ConnectionString_HL\" connectionString=\"{0}\"/></connectionStrings></configuration>", ConnectionString("HL"));
             }
             // Under Mono the test host's own .config is the application's, APP_CONFIG_FILE is not
             // read, and System.Web puts its own configuration system in place on first use; so once
