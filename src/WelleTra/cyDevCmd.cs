@@ -183,7 +183,7 @@ namespace DAL.WelleTra
             {
                 hasPara = false;
                 heartbeat_devpara_ret pCommandReturn = new heartbeat_devpara_ret();
-                heartbeat_devpara_ret ret = new heartbeat_devpara_ret();//心跳返回结果
+                heartbeat_devpara_ret ret = pCommandReturn;//心跳返回结果
                 DataTable dt = DtSelectTop(TOPcount, 300, dtCommand);
                 if (dt.Rows.Count > 0)
                 {
@@ -218,7 +218,7 @@ namespace DAL.WelleTra
 
 
                     #region 微信支付宝参数
-                    if (LTPCacheInfo.smCyFaceFeeRule.wx_enable || LTPCacheInfo.smCyFaceFeeRule.wx_enable)
+                    if (LTPCacheInfo.smCyFaceFeeRule.wx_enable || LTPCacheInfo.smCyFaceFeeRule.zfb_enable)
                     {
                         SysParam xsg = new SysParam(LTPCacheInfo.DBName);
                         Dictionary<string, string> plist = xsg.GetParaDictionary(22);
@@ -414,7 +414,7 @@ namespace DAL.WelleTra
             {
                 hasCmd = false;
                 heartbeat_devpara_ret pCommandReturn = new heartbeat_devpara_ret();
-                heartbeat_devpara_ret ret = new heartbeat_devpara_ret();//心跳返回结果
+                heartbeat_devpara_ret ret = pCommandReturn;//心跳返回结果
                 int getrecords = 0;
                 DataTable dt = DtSelectTop(TOPcount, 304, dtCommand);
                 if (dt.Rows.Count > 0)
@@ -480,7 +480,7 @@ namespace DAL.WelleTra
 
 
                     #region 微信支付宝参数
-                    if (LTPCacheInfo.smCyFaceFeeRule.wx_enable || LTPCacheInfo.smCyFaceFeeRule.wx_enable)
+                    if (LTPCacheInfo.smCyFaceFeeRule.wx_enable || LTPCacheInfo.smCyFaceFeeRule.zfb_enable)
                     {
                         SysParam xsg = new SysParam(LTPCacheInfo.DBName);
                         Dictionary<string, string> plist = xsg.GetParaDictionary(22);
