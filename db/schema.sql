@@ -1,6 +1,6 @@
 -- db/schema.sql: the tables and views that the DAL's SQL (src/**/*.cs) reads and writes, in plain T-SQL for SQL Server.
 -- One site or enterprise database holds all of them. Columns that the start-up checks (IniSql in src/cache.cs and src/ElveDor/Mac.cs) add are left out so those checks still have work to do.
--- Procedures P_CyBill, P_CyBillSm and P_CyBillSm_Valid are added separately. master.dbo.spt_values is SQL Server's own.
+-- The procedures P_CyBill, P_CyBillSm and P_CyBillSm_Valid stand at the end. master.dbo.spt_values is SQL Server's own.
 
 -- Machines: cache.cs, GetRequest.cs, FaceLock/GetRequest.cs, MegVii/GetRequest.cs, Yzt/GetRequest.cs, torvoZa/GetRequest.cs, WelleTra/cyDevCmd.cs, HL/FKJKM.cs
 -- FeeRuleID and MacYzfs are also added by IniSql (cache.cs) but stay here, because vv_machines reads them in modes 3/4, where IniSql runs only after the view query.
@@ -798,7 +798,7 @@ CREATE TABLE dbo.cyCardClass (
 GO
 
 -- cyBill: WelleTra/cyBill.cs, WelleTra/cyCanCi.cs, cache.cs
--- IniSql (cache.cs) adds out_trade_id.
+-- out_trade_id is also added by IniSql (cache.cs) but stays here, because P_CyBillSm writes it.
 CREATE TABLE dbo.cyBill (
     empid int,
     KH int,
@@ -806,12 +806,13 @@ CREATE TABLE dbo.cyBill (
     je decimal(18,2),
     type int,
     rq datetime,
-    jh int
+    jh int,
+    out_trade_id varchar(50)
 )
 GO
 
 -- cyBill1Days: WelleTra/cyBill.cs, cache.cs
--- IniSql (cache.cs) adds out_trade_id.
+-- out_trade_id is also added by IniSql (cache.cs) but stays here, because P_CyBillSm writes it.
 CREATE TABLE dbo.cyBill1Days (
     empid int,
     je decimal(18,2),
@@ -820,7 +821,8 @@ CREATE TABLE dbo.cyBill1Days (
     cc varchar(20),
     bcjcRq varchar(10),
     jh int,
-    macStream int
+    macStream int,
+    out_trade_id varchar(50)
 )
 GO
 
@@ -920,4 +922,84 @@ SELECT DB_NAME() AS db_name,
 FROM dbo.tb_iocar_dev d
 LEFT JOIN dbo.AllCategory p ON p.CategoryID = d.park_id AND p.GroupName = 'ParkType'
 LEFT JOIN dbo.AllCategory l ON l.CategoryID = d.lane_id AND l.GroupName = 'ParkLane'
+GO
+
+-- P_CyBillSm_Valid: WelleTra/cyBill.cs. Checks a charge without writing: @Result 0 = it can be made,
+-- 1 = no card in state 0 by that CardName, 2 = the balance is below the fee (8 stays the DAL's own failure code).
+CREATE PROCEDURE dbo.P_CyBillSm_Valid
+    @CardName varchar(50),
+    @Fee decimal(18,2),
+    @MacID varchar(50),
+    @czyID int,
+    @type int,
+    @jyrq datetime,
+    @PayType int,
+    @macStream int,
+    @Result int OUTPUT
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @YE decimal(18,2)
+    SET @YE = (SELECT TOP 1 ISNULL(YE, 0) FROM dbo.cyCard WHERE CardName = @CardName AND State = 0)
+    IF @YE IS NULL
+        SET @Result = 1
+    ELSE IF @YE < @Fee
+        SET @Result = 2
+    ELSE
+        SET @Result = 0
+END
+GO
+
+-- P_CyBillSm: WelleTra/cyBill.cs. Makes the charge that P_CyBillSm_Valid allows: takes the fee off the card's
+-- balance and writes the bill to cyBill and cyBill1Days, with the device's JH (cyDEVICE by MacID), the meal
+-- period the time falls in (cyCanCi, as cyCanCi.GetModel finds it) and the day as yyyy-MM-dd.
+CREATE PROCEDURE dbo.P_CyBillSm
+    @CardName varchar(50),
+    @Fee decimal(18,2),
+    @MacID varchar(50),
+    @czyID int,
+    @type int,
+    @jyrq datetime,
+    @PayType int,
+    @macStream int,
+    @Result int OUTPUT,
+    @bak varchar(50),
+    @out_trade_id varchar(50)
+AS
+BEGIN
+    SET NOCOUNT ON
+    EXEC dbo.P_CyBillSm_Valid @CardName, @Fee, @MacID, @czyID, @type, @jyrq, @PayType, @macStream, @Result OUTPUT
+    IF @Result <> 0
+        RETURN
+    DECLARE @empid int, @KH int, @jh int, @cc varchar(20), @t varchar(5)
+    SELECT @empid = empid, @KH = KH FROM dbo.cyCard WHERE CardName = @CardName AND State = 0
+    SET @jh = (SELECT TOP 1 JH FROM dbo.cyDEVICE WHERE MacID = @MacID)
+    SET @t = CONVERT(varchar(5), @jyrq, 108)
+    SET @cc = (SELECT TOP 1 XH FROM dbo.cyCanCi
+        WHERE (BeginTime <= EndTime AND @t BETWEEN BeginTime AND EndTime) OR (BeginTime > EndTime AND (@t >= BeginTime OR @t <= EndTime))
+        ORDER BY XH)
+    UPDATE dbo.cyCard SET YE = YE - @Fee WHERE CardName = @CardName AND State = 0
+    INSERT INTO dbo.cyBill (empid, KH, CardName, je, type, rq, jh, out_trade_id)
+    VALUES (@empid, @KH, @CardName, @Fee, @type, @jyrq, @jh, @out_trade_id)
+    INSERT INTO dbo.cyBill1Days (empid, je, type, rq, cc, bcjcRq, jh, macStream, out_trade_id)
+    VALUES (@empid, @Fee, @type, @jyrq, @cc, CONVERT(varchar(10), @jyrq, 120), @jh, @macStream, @out_trade_id)
+END
+GO
+
+-- P_CyBill: WelleTra/cyBill.cs. The same charge without a payment type or order number.
+CREATE PROCEDURE dbo.P_CyBill
+    @CardName varchar(50),
+    @Fee decimal(18,2),
+    @MacID varchar(50),
+    @czyID int,
+    @type int,
+    @jyrq datetime,
+    @macStream int,
+    @Result int OUTPUT,
+    @bak varchar(50)
+AS
+BEGIN
+    SET NOCOUNT ON
+    EXEC dbo.P_CyBillSm @CardName, @Fee, @MacID, @czyID, @type, @jyrq, 0, @macStream, @Result OUTPUT, @bak, NULL
+END
 GO
