@@ -297,9 +297,7 @@ namespace DAL.Tests
             Assert.Equal(1, cards.GetEmpCount("1"));
             Assert.Equal(2, cards.GetEmpCount("1,2"));
 
-            Database.Set("WaiLaiBumenValue", "DeptName='Visitors'");
-            try { Assert.Equal(new[] { 7 }, new WelleTra.cyCard(Mac.DBName).GetList().Tables[0].Rows.Cast<DataRow>().Select(r => (int)r["Empid"])); }
-            finally { Database.Set("WaiLaiBumenValue", "99"); }
+            Assert.Equal(new[] { 7 }, new WelleTra.cyCard(Mac.DBName).GetList().Tables[0].Rows.Cast<DataRow>().Select(r => (int)r["Empid"]));
         }
 
         [Fact]

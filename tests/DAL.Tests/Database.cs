@@ -39,7 +39,7 @@ namespace DAL.Tests
             Settings["SiteAndAttendance"] = "2";
             Settings["count"] = "10";
             Settings["MacTime"] = "5";
-            Settings["WaiLaiBumenValue"] = "99";
+            Settings["WaiLaiBumenValue"] = "DeptName='Visitors'";
             Settings["HRServerPhotoPath"] = Path.Combine(Dir, "photos");
             Settings["BSUrl"] = "http://127.0.0.1:8080";
             Settings["BSPath"] = Dir;
