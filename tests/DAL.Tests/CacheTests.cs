@@ -80,7 +80,7 @@ namespace DAL.Tests
             Database.Load("Upgrade1");
             cache.IniSql("Upgrade1", "2");
             Assert.Equal(1, Columns("Upgrade1", "MachineOperComm", "TimeID"));
-            Assert.Equal(1, Columns("Upgrade1", "cyBill", "out_trade_id"));
+            Assert.Equal(1, Columns("Upgrade1", "MachineYzList", "EmpID"));
 
             cache.IniSql("Upgrade2", "2");
             Database.Load("Upgrade2");
