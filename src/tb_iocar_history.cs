@@ -77,7 +77,7 @@ namespace DAL
             // these values. Any NULL column never matches.
             strSql.Append(" where DataID=@DataID and nodeName=@nodeName and nodeflag=@nodeflag and nodeaddr=@nodeaddr and CarPlate=@CarPlate and ioTime=@ioTime and ImgName=@ImgName and ImgUrl=@ImgUrl and ID=@ID ");
             SqlParameter[] parameters = {
-					new SqlParameter("@DataID", SqlDbType.UniqueIdentifier,16),
+					new SqlParameter("@DataID", SqlDbType.VarChar,50),
 					new SqlParameter("@nodeName", SqlDbType.VarChar,50),
 					new SqlParameter("@nodeflag", SqlDbType.VarChar,50),
 					new SqlParameter("@nodeaddr", SqlDbType.VarChar,50),

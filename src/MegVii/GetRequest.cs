@@ -52,7 +52,7 @@ namespace DAL.MegVii
                 }
                 else
                 {
-                    dtCommand = new DataTable();
+                    dtCommand = new DataTable { Columns = { "CommandNum" } };
                 }
             }
             else if (SiteAndAttendance == "2" || SiteAndAttendance == "3" || SiteAndAttendance == "4")
@@ -80,7 +80,7 @@ namespace DAL.MegVii
             }
             else
             {
-                dtCommand = new DataTable();
+                dtCommand = new DataTable { Columns = { "CommandNum" } };
             }
         }
 
@@ -99,7 +99,7 @@ namespace DAL.MegVii
         {
             LTPCacheInfo = _LTPCacheInfo;
             DBName = _LTPCacheInfo.DBName;
-            dtCommand = new DataTable();
+            dtCommand = new DataTable { Columns = { "CommandNum" } };
         }
 
         /// <summary>
@@ -177,7 +177,7 @@ namespace DAL.MegVii
                     rootInfo.password = "";
                     // The query's CASE yields only 1, 2 or 3, including for a null MachineRight.
                     MachineRight = int.Parse(drs[0]["MachineRight"].ToString());
-                    if (MachineRight == 0)
+                    if (MachineRight == 0 || MachineRight == 1)
                         rootInfo.is_admin = false;
                     else
                         rootInfo.is_admin = true;
@@ -264,7 +264,7 @@ namespace DAL.MegVii
 
                     rootInfo.password = "";
                     MachineRight = int.Parse(drs[0]["MachineRight"].ToString());
-                    if (MachineRight == 0)
+                    if (MachineRight == 0 || MachineRight == 1)
                         rootInfo.is_admin = false;
                     else
                         rootInfo.is_admin = true;
@@ -790,9 +790,7 @@ namespace DAL.MegVii
         /// <returns></returns>
         public string GetOpenDoor(String sn)
         {
-            // This answers SDEV rows, the same command type as GetDevsInform, and marks them
-            // unsupported.
-            System.Data.DataRow[] drs = dtCommand.Select(String.Format("CommandNum='{0}'", (int)Model.CommandNum.SDEV));
+            System.Data.DataRow[] drs = dtCommand.Select(String.Format("CommandNum='{0}'", 201));
             if (drs.Length > 0)
             {
                 Updata(-100, int.Parse(drs[0]["comid"].ToString()), "设备不支持此指令");

@@ -796,13 +796,9 @@ namespace DAL.Yzt
             }
         }
 
-        /// <summary>
-        /// Also matches command 119, so whichever of this and GetDevsInform runs first finishes
-        /// that command.
-        /// </summary>
         public string GetOpenDoor(string sn)
         {
-            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", 119));
+            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", 201));
 
             if (tmp.Length > 0)
             {

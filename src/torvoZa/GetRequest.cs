@@ -725,7 +725,8 @@ namespace DAL.torvoZa
                     else
                     {
                         // The face step is the last one. Once there is nothing to send, the
-                        // command is written back as successful.
+                        // command is written back as successful and leaves the step list.
+                        tmpMacTask.Remove(stepInfo);
                         UpdateSuccess(stepInfo.comid.ToString());
                     }
                 }

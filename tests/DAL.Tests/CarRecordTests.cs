@@ -91,8 +91,7 @@ namespace DAL.Tests
             Assert.True(dal.UpdateImage(h));
             Assert.Equal(new object[] { 1001, "b.jpg", h.DataID, DBNull.Value }, Database.Query("select ID,ImgName,DataID,WebSerId from tb_iocar_history").Rows[0].ItemArray);
             Assert.True(Guid.TryParse(h.DataID, out _));
-            // Update binds DataID as a uniqueidentifier while the model holds it as text.
-            Assert.ThrowsAny<Exception>(() => dal.Update(h));
+            Assert.True(dal.Update(h));
 
             Model.tb_iocar_history w = new Model.tb_iocar_history { ID = 1001, nodeName = "East gate", CarPlate = "A12345", ioTime = h.ioTime, ImgName = "c.jpg", DataID = "d2", WebSerId = "W1" };
             dal.Add(w, "[HRServer].dbo.");

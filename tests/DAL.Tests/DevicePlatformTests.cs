@@ -91,17 +91,18 @@ namespace DAL.Tests
             spam.UpdateConTime();
             object first = Database.Query("select AccessTime from Device where DeviceNumber='D001'").Rows[0][0];
             Database.Exec("update Device set AccessTime=null");
+            spam.UpdateConTime();
             spam.AddMacTime(device);
             spam.UpdateConTime();
             object second = Database.Query("select AccessTime from Device where DeviceNumber='D001'").Rows[0][0];
 
             Assert.True((DateTime.Now - (DateTime)first).TotalMinutes < 1);
             Assert.Equal(DBNull.Value, second);
-            // MacTime minutes after the first call every call marks the device due, and the mark is never cleared.
+            // MacTime minutes after the first call a call marks the device due again; the write clears the mark.
             CountriesFace.CheckMemorySpam.dicMac["D001"].dte = DateTime.Now.AddMinutes(-6);
             spam.AddMacTime(device);
             spam.UpdateConTime();
-            Assert.True(CountriesFace.CheckMemorySpam.dicMac["D001"].update);
+            Assert.False(CountriesFace.CheckMemorySpam.dicMac["D001"].update);
             Assert.NotEqual(DBNull.Value, Database.Query("select AccessTime from Device where DeviceNumber='D001'").Rows[0][0]);
         }
     }

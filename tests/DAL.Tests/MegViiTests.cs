@@ -108,7 +108,7 @@ namespace DAL.Tests
             string request = Poll();
 
             Assert.Contains("\"card_number\":\"12345678\",\"password\":\"\",\"pass\":null,", request);
-            Assert.Contains("\"auth_mode\":3,\"visit_begin_time\":null", request);
+            Assert.Contains("\"is_admin\":false,\"enabled\":false,\"auth_mode\":3,\"visit_begin_time\":null", request);
             Assert.EndsWith("\"face_list\":[{\"idx\":0,\"data\":\"" + face + "\"}]}", request);
             Assert.Equal("100 上传中请稍后", Face.Status(id));
         }
@@ -151,7 +151,7 @@ namespace DAL.Tests
             Face.Setup("2");
             Face.Person(1, "1001");
             int del = Face.Cmd(106), reboot = Face.Cmd(114), time = Face.Cmd(100), list = Face.Cmd(133);
-            int[] rejected = { Face.Cmd(107), Face.Cmd(119), Face.Cmd(111), Face.Cmd(117) };
+            int[] rejected = { Face.Cmd(107), Face.Cmd(201), Face.Cmd(119), Face.Cmd(111), Face.Cmd(117) };
 
             Assert.Equal(Face.Http(del + "&DELETE /api/persons/item", "{\"person_list\":[{\"id\":\"1001\"}]}"), Poll());
             Assert.Equal(Face.Http(reboot + "&GET /api/devices/reboot", ""), Poll());
@@ -166,6 +166,15 @@ namespace DAL.Tests
             Assert.Equal("1 执行成功", Face.Status(time));
             Assert.Equal("100 执行中", Face.Status(list));
             foreach (int id in rejected) Assert.Equal("-100 设备不支持此指令", Face.Status(id));
+        }
+
+        [Fact]
+        public void IdleDeviceGetsNothing()
+        {
+            Face.Setup("1");
+
+            Assert.Equal("", Poll());
+            Assert.Equal("", new MegVii.GetRequest(cache.GetCache(Face.Sn), true).GetOpenDoor(Face.Sn));
         }
 
         [Theory]

@@ -84,6 +84,9 @@ namespace DAL.Tests
             Assert.Equal("", Step(3));
 
             Assert.Equal("1 执行成功", Face.Status(id));
+            Face.Person(2, "1002");
+            int next = Face.Cmd(105, 2, "1002");
+            Assert.Contains(Task(next, "person/create"), Pull().GetAddempsItem(Sn));
         }
 
         [Theory]

@@ -111,11 +111,11 @@ namespace DAL.Tests
             reply.Updata(1, id, "ok");
             Assert.Equal("1 ok", Face.Status(id));
 
-            int[] closed = { Face.Cmd(102), Face.Cmd(101), Face.Cmd(203), Face.Cmd(111), Face.Cmd(117), Face.Cmd(119), Face.Cmd(100) };
+            int[] closed = { Face.Cmd(102), Face.Cmd(101), Face.Cmd(203), Face.Cmd(111), Face.Cmd(117), Face.Cmd(201), Face.Cmd(119), Face.Cmd(100) };
             foreach (int c in closed) Assert.Equal("", Poll());
-            for (int i = 0; i < 5; i++) Assert.Equal("-100 设备不支持此指令", Face.Status(closed[i]));
-            Assert.Equal("-100 设备注册时已获取相关信息", Face.Status(closed[5]));
-            Assert.Equal("-100 设备心跳会实时同步时间", Face.Status(closed[6]));
+            for (int i = 0; i < 6; i++) Assert.Equal("-100 设备不支持此指令", Face.Status(closed[i]));
+            Assert.Equal("-100 设备注册时已获取相关信息", Face.Status(closed[6]));
+            Assert.Equal("-100 设备心跳会实时同步时间", Face.Status(closed[7]));
         }
     }
 }
