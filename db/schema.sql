@@ -1,6 +1,6 @@
 -- db/schema.sql: the tables and views that the DAL's SQL (src/**/*.cs) reads and writes, in plain T-SQL for SQL Server.
 -- One site or enterprise database holds all of them. Columns that the start-up checks (IniSql in src/cache.cs and src/ElveDor/Mac.cs) add are left out so those checks still have work to do.
--- The procedures P_CyBill, P_CyBillSm and P_CyBillSm_Valid stand at the end. master.dbo.spt_values is SQL Server's own.
+-- The function dbo.split and the procedures P_CyBill, P_CyBillSm and P_CyBillSm_Valid stand at the end. master.dbo.spt_values is SQL Server's own.
 
 -- Machines: cache.cs, GetRequest.cs, FaceLock/GetRequest.cs, MegVii/GetRequest.cs, Yzt/GetRequest.cs, torvoZa/GetRequest.cs, WelleTra/cyDevCmd.cs, HL/FKJKM.cs
 -- FeeRuleID and MacYzfs are also added by IniSql (cache.cs) but stay here, because vv_machines reads them in modes 3/4, where IniSql runs only after the view query.
@@ -429,7 +429,8 @@ CREATE TABLE dbo.tb_iocar_emp (
 GO
 
 -- tb_iocar_history: tb_iocar_history.cs, ElveDor/tb_iocar_history.cs, ElveDor/Mac.cs
--- IniSql (ElveDor/Mac.cs) adds car_color, vehicle_type, plate_color, is_whitelist.
+-- car_color, vehicle_type, plate_color and is_whitelist are also added by IniSql (ElveDor/Mac.cs, modes 1/2) but stay here,
+-- because ElveDor/tb_iocar_history.cs writes them in modes 3/4 too, where that IniSql never runs.
 CREATE TABLE dbo.tb_iocar_history (
     ID int NOT NULL,
     nodeName varchar(50),
@@ -440,7 +441,11 @@ CREATE TABLE dbo.tb_iocar_history (
     ImgName varchar(500),
     ImgUrl varchar(500),
     DataID varchar(50),
-    WebSerId varchar(50)
+    WebSerId varchar(50),
+    car_color varchar(32),
+    vehicle_type varchar(32),
+    plate_color varchar(32),
+    is_whitelist int NOT NULL DEFAULT (1)
 )
 GO
 
@@ -924,6 +929,27 @@ LEFT JOIN dbo.AllCategory p ON p.CategoryID = d.park_id AND p.GroupName = 'ParkT
 LEFT JOIN dbo.AllCategory l ON l.CategoryID = d.lane_id AND l.GroupName = 'ParkLane'
 GO
 
+-- split: tb_iocar_emp.cs, WelleTra/cyCard.cs, WelleTra/cyCardClass.cs. The items of a list, one row (short_str) each;
+-- empty items are left out.
+CREATE FUNCTION dbo.split(@list varchar(max), @sep varchar(10))
+RETURNS @items TABLE (short_str varchar(max))
+AS
+BEGIN
+    DECLARE @at int, @item varchar(max)
+    SET @list = ISNULL(@list, '') + @sep
+    SET @at = CHARINDEX(@sep, @list)
+    WHILE @at > 0
+    BEGIN
+        SET @item = SUBSTRING(@list, 1, @at - 1)
+        IF @item <> ''
+            INSERT INTO @items (short_str) VALUES (@item)
+        SET @list = SUBSTRING(@list, @at + LEN(@sep), DATALENGTH(@list))
+        SET @at = CHARINDEX(@sep, @list)
+    END
+    RETURN
+END
+GO
+
 -- P_CyBillSm_Valid: WelleTra/cyBill.cs. Checks a charge without writing: @Result 0 = it can be made,
 -- 1 = no card in state 0 by that CardName, 2 = the balance is below the fee (8 stays the DAL's own failure code).
 CREATE PROCEDURE dbo.P_CyBillSm_Valid
@@ -986,7 +1012,9 @@ BEGIN
 END
 GO
 
--- P_CyBill: WelleTra/cyBill.cs. The same charge without a payment type or order number.
+-- P_CyBill: WelleTra/cyBill.cs, at the top-up terminal (MacID). Types 2 and 8 (top-ups), 12 and 7 (refunds to the card)
+-- add the fee to the balance, whatever it is, and write the bill rows (no meal period); @Result 1 = no card in state 0.
+-- Any other type is P_CyBillSm's charge, without a payment type or order number.
 CREATE PROCEDURE dbo.P_CyBill
     @CardName varchar(50),
     @Fee decimal(18,2),
@@ -1000,6 +1028,24 @@ CREATE PROCEDURE dbo.P_CyBill
 AS
 BEGIN
     SET NOCOUNT ON
-    EXEC dbo.P_CyBillSm @CardName, @Fee, @MacID, @czyID, @type, @jyrq, 0, @macStream, @Result OUTPUT, @bak, NULL
+    IF @type NOT IN (2, 8, 12, 7)
+    BEGIN
+        EXEC dbo.P_CyBillSm @CardName, @Fee, @MacID, @czyID, @type, @jyrq, 0, @macStream, @Result OUTPUT, @bak, NULL
+        RETURN
+    END
+    IF NOT EXISTS (SELECT * FROM dbo.cyCard WHERE CardName = @CardName AND State = 0)
+    BEGIN
+        SET @Result = 1
+        RETURN
+    END
+    DECLARE @empid int, @KH int, @jh int
+    SELECT @empid = empid, @KH = KH FROM dbo.cyCard WHERE CardName = @CardName AND State = 0
+    SET @jh = (SELECT TOP 1 JH FROM dbo.cyDEVICE WHERE MacID = @MacID)
+    UPDATE dbo.cyCard SET YE = ISNULL(YE, 0) + @Fee WHERE CardName = @CardName AND State = 0
+    INSERT INTO dbo.cyBill (empid, KH, CardName, je, type, rq, jh)
+    VALUES (@empid, @KH, @CardName, @Fee, @type, @jyrq, @jh)
+    INSERT INTO dbo.cyBill1Days (empid, je, type, rq, bcjcRq, jh, macStream)
+    VALUES (@empid, @Fee, @type, @jyrq, CONVERT(varchar(10), @jyrq, 120), @jh, @macStream)
+    SET @Result = 0
 END
 GO

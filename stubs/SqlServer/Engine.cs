@@ -158,8 +158,7 @@ namespace SqlServerStandIn
                     cond.AddRange(s.Cond); cond.AddRange(TSql.Tokenize("THEN 1 ELSE 0 END"));
                     if (Convert.ToInt64(Scalar(c, cond)) == 1) Run(c, s.Then); else if (s.Else != null) Run(c, s.Else);
                     break;
-                case "PROC": StoreProc(c, s.Toks); break;
-                case "FUNCTION": break; // dbo.split is built in (see Rewriter); other functions are not used
+                case "PROC": case "FUNCTION": StoreProc(c, s.Toks); break; // a function is only recorded: dbo.split is built in (see Rewriter)
                 default: Sql(c, s.Toks); break;
             }
         }
@@ -220,8 +219,7 @@ namespace SqlServerStandIn
                     Triggers(c.Db, name.Count > 1 ? name[0].Text : "main", name[name.Count - 1].Text);
                     return;
                 case "DROP":
-                    if (t[1].Is("PROC") || t[1].Is("PROCEDURE")) { DeleteProc(c, t.GetRange(2, t.Count - 2)); return; }
-                    if (t[1].Is("FUNCTION")) return; // functions are built in (dbo.split)
+                    if (t[1].Is("PROC") || t[1].Is("PROCEDURE") || t[1].Is("FUNCTION")) { DeleteProc(c, t.GetRange(2, t.Count - 2)); return; }
                     Run(c.Db, rw.Sql(t)); return;
             }
             throw Syntax(t[0]);
@@ -291,6 +289,17 @@ namespace SqlServerStandIn
                 cmd.CommandText = "INSERT OR REPLACE INTO tsql_procedures(name, definition) VALUES (@n, @d)";
                 cmd.Parameters.Add(new SqliteParameter("@n", name)); cmd.Parameters.Add(new SqliteParameter("@d", TSql.Join(t)));
                 cmd.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>Whether a procedure or function of that name was created in database db.</summary>
+        public bool Defined(string db, string name)
+        {
+            using (var cmd = Conn(db).CreateCommand())
+            {
+                cmd.CommandText = "SELECT count(*) FROM tsql_procedures WHERE name = @n";
+                cmd.Parameters.Add(new SqliteParameter("@n", name));
+                return Convert.ToInt64(cmd.ExecuteScalar()) > 0;
             }
         }
 

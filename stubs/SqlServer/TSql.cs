@@ -170,7 +170,12 @@ namespace SqlServerStandIn
                 if (plainWord && !(name == "syscolumns" || name == "sysobjects")) { r.Add(t[i]); continue; }
                 string schema = db == null ? "main" : db.Equals("master", StringComparison.OrdinalIgnoreCase) ? "temp" : Schema(db);
                 bool noAlias = !(Next(used).IsName && !IsClauseWord(Next(used)));
-                if (name == "split" && call) { r.Add(new Tok(T.Word, "TSQL_SPLIT")); }
+                if (name == "split" && call)
+                {
+                    // computed here, where the database holds the function (db/schema.sql creates it)
+                    if (!eng.Defined(db ?? ctx.Db, "split")) throw new TSqlError(208, "Invalid object name 'dbo.split'.");
+                    r.Add(new Tok(T.Word, "TSQL_SPLIT"));
+                }
                 else if (name == "spt_values" && schema == "temp") { eng.EnsureSptValues(ctx); r.Add(Raw("temp.spt_values")); }
                 else if (name == "syscolumns" && !call)
                     r.Add(Raw($"(SELECT m.rowid AS id, p.name AS name, m.name AS tablename FROM {schema}.sqlite_master m, pragma_table_info(m.name, '{schema}') p WHERE m.type IN ('table','view'))" + (noAlias ? " syscolumns" : "")));

@@ -206,6 +206,18 @@ namespace DAL.Tests
         }
 
         [Fact]
+        public void TopUpRaisesEvenALowBalance()
+        {
+            Database.Exec("update cyCard set YE=5 where id=1");
+
+            Assert.Equal(0, new cyBill(Mac.DBName).P_CyBill(Card, 50m, "3", 2, 105, DateTime.Today.AddHours(12), 0, "SN200"));
+
+            Assert.Equal(55.00m, Query("select YE from cyCard where id=1").Rows[0]["YE"]);
+            Assert.Equal(new object[] { 50.00m, 2, 3 }, Query("select je,type,jh from cyBill").Rows[0].ItemArray);
+            Assert.Equal(new object[] { 50.00m, 2, 105 }, Query("select je,type,macStream from cyBill1Days").Rows[0].ItemArray);
+        }
+
+        [Fact]
         public void DuplicateAndMealChecksReadTheBillsWritten()
         {
             cyBill bill = new cyBill(Mac.DBName);

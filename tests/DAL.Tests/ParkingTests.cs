@@ -61,10 +61,19 @@ namespace DAL.Tests
             Assert.Null(Mac.GetCache("XX", null));
             Assert.Null(Mac.GetCache("XX", null));
             Assert.Equal("XX", Rows("select cam_id from tb_iocar_dev_sn"));
-            Database.Query("select car_color,vehicle_type,plate_color,is_whitelist from tb_iocar_history"); // the refresh ran IniSql
             Database.Exec("insert into tb_iocar_dev(cam_id,produceType,token) values('CAM02',1,'t2')");
             Mac.ReSetMacCache();
             Assert.Equal("CAM02", Mac.GetCacheByToken("t2").cam_id);
+        }
+
+        [Fact]
+        public void IniSqlAddsThePassColumnsToAnOlderTable()
+        {
+            Database.Execute("Upgrade3", "CREATE TABLE dbo.tb_iocar_history (ID int NOT NULL)");
+
+            Mac.IniSql("Upgrade3", "2");
+
+            Database.Query("select car_color,vehicle_type,plate_color,is_whitelist from [Upgrade3].dbo.tb_iocar_history");
         }
 
         [Fact]
@@ -271,12 +280,12 @@ namespace DAL.Tests
             Assert.Equal($"1001 L01 {at} 2002 L02 {at.AddHours(2)} tk 5.5", $"{row.inID} {row.inLaneId} {row.inTime} {row.outID} {row.outLaneId} {row.outTime} {row.token} {row.totalFee:0.0}");
             Assert.Equal("http://127.0.0.1/a.jpg,http://127.0.0.1/p.jpg", Rows("select inImgUrl,inPlateImgUrl from t_carInOutBefore"));
 
-            Mac.IniSql("HRServer", "2");
-            var history = new ElveDor.tb_iocar_history("HRServer");
+            Database.Load("Site4"); // an enterprise database of modes 3/4, which Mac.IniSql never touches
+            var history = new ElveDor.tb_iocar_history("Site4");
             var pass = new Model.ElveDor.tb_iocar_history { ID = 1, nodeName = "东门", nodeflag = "in", nodeaddr = "P100", CarPlate = "粤B12345", ioTime = at, WebSerId = "W-1", car_color = "白", vehicle_type = "小型车", is_whitelist = 1, plate_color = "蓝" };
             Assert.Equal(1, history.AddByWebSerId(pass));
             Assert.Equal(-1, history.AddByWebSerId(pass));
-            Assert.Equal(pass.DataID + ",粤B12345,白,小型车,1,蓝", Rows("select DataID,CarPlate,car_color,vehicle_type,is_whitelist,plate_color from tb_iocar_history"));
+            Assert.Equal(pass.DataID + ",粤B12345,白,小型车,1,蓝", Rows("select DataID,CarPlate,car_color,vehicle_type,is_whitelist,plate_color from [Site4].dbo.tb_iocar_history"));
         }
 
         class PkQueue : PkModel.GetCmd
