@@ -57,14 +57,7 @@ namespace SqlServerStandIn
         public int CallProc(string db, string name, List<Tuple<string, Var, bool>> args, out List<Tuple<string, Var>> outputs)
         {
             db = db ?? Database;
-            var conn = Conn(db);
-            object def;
-            using (var cmd = conn.CreateCommand())
-            {
-                cmd.CommandText = "SELECT definition FROM tsql_procedures WHERE name = @n";
-                cmd.Parameters.Add(new SqliteParameter("@n", name));
-                def = cmd.ExecuteScalar();
-            }
+            object def = Definition(db, name);
             if (def == null || def is DBNull) throw new TSqlError(2812, $"Could not find stored procedure '{name}'.");
             var t = TSql.Tokenize((string)def);
             int p = 2; while (p < t.Count && (t[p].IsName || t[p].Is("."))) p++;
@@ -292,14 +285,14 @@ namespace SqlServerStandIn
             }
         }
 
-        /// <summary>Whether a procedure or function of that name was created in database db.</summary>
-        public bool Defined(string db, string name)
+        /// <summary>The text of the procedure or function created in database db under that name, or null.</summary>
+        public object Definition(string db, string name)
         {
             using (var cmd = Conn(db).CreateCommand())
             {
-                cmd.CommandText = "SELECT count(*) FROM tsql_procedures WHERE name = @n";
+                cmd.CommandText = "SELECT definition FROM tsql_procedures WHERE name = @n";
                 cmd.Parameters.Add(new SqliteParameter("@n", name));
-                return Convert.ToInt64(cmd.ExecuteScalar()) > 0;
+                return cmd.ExecuteScalar();
             }
         }
 

@@ -173,7 +173,7 @@ namespace SqlServerStandIn
                 if (name == "split" && call)
                 {
                     // computed here, where the database holds the function (db/schema.sql creates it)
-                    if (!eng.Defined(db ?? ctx.Db, "split")) throw new TSqlError(208, "Invalid object name 'dbo.split'.");
+                    if (eng.Definition(db ?? ctx.Db, "split") == null) throw new TSqlError(208, "Invalid object name 'dbo.split'.");
                     r.Add(new Tok(T.Word, "TSQL_SPLIT"));
                 }
                 else if (name == "spt_values" && schema == "temp") { eng.EnsureSptValues(ctx); r.Add(Raw("temp.spt_values")); }
