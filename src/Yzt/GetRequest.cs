@@ -65,7 +65,7 @@ namespace DAL.Yzt
                 }
                 else
                 {
-                    dtCommand = new DataTable();
+                    dtCommand = new DataTable { Columns = { "CommandNum" } };
                 }
             }
             else if (SiteAndAttendance == "2" || SiteAndAttendance == "3" || SiteAndAttendance == "4")
@@ -97,7 +97,7 @@ namespace DAL.Yzt
             {
                 // Any other mode leaves an empty table, so every Get method returns an empty
                 // string.
-                dtCommand = new DataTable();
+                dtCommand = new DataTable { Columns = { "CommandNum" } };
             }
         }
         /// <summary>
@@ -116,7 +116,7 @@ namespace DAL.Yzt
         {
             LTPCacheInfo = _LTPCacheInfo;
             DBName = _LTPCacheInfo.DBName;
-            dtCommand = new DataTable();
+            dtCommand = new DataTable { Columns = { "CommandNum" } };
         }
 
         /// <summary>

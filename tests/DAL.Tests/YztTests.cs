@@ -53,6 +53,15 @@ namespace DAL.Tests
         }
 
         [Fact]
+        public void IdleDeviceGetsNothing()
+        {
+            Face.Setup("1");
+
+            Assert.Equal("", Poll() + Poll(true));
+            Assert.Equal("", new Yzt.GetRequest(cache.GetCache(Face.Sn), true).GetOpenDoor(Face.Sn));
+        }
+
+        [Fact]
         public void EnrolsPersonInOneStep()
         {
             Face.Setup("2");
