@@ -524,7 +524,9 @@ CREATE TABLE dbo.t_carInOutBefore (
     addtime1 datetime,
     addtime2 datetime,
     inImgUrl varchar(200),
-    inPlateImgUrl varchar(200)
+    inPlateImgUrl varchar(200),
+    outImgUrl varchar(200),
+    outPlateImgUrl varchar(200)
 )
 GO
 

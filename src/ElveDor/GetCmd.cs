@@ -64,11 +64,12 @@ namespace DAL.ElveDor
                     // that no placeholder uses. Every row is labelled 白名单 because this query has
                     // no per-employee plate type.
                     strsql = @" SELECT top {2}  mp.EmpID, mp.ID AS comid,mp.EmpName AS name,mc.produceType,mp.HasAdd,
-                mp.CommandNum,mc.park_id,mc.cam_id,mc.token,CONVERT(VARCHAR(16), mp.Start_date,120) AS Start_date,CONVERT(VARCHAR(16), mp.End_date,120) AS End_date,
-                ef.Status,mp.Chepai ,EF.Shenfenzheng,
-                ef.FK,isnull(ef.ShoujiHaoma,'')  AS ShoujiHaoma,'白名单' as chepaitype
+                mp.CommandNum,mc.park_id,mp.park_code,mc.cam_id,mc.token,CONVERT(VARCHAR(16), mp.Start_date,120) AS Start_date,CONVERT(VARCHAR(16), mp.End_date,120) AS End_date,
+                ef.Status,mp.Chepai ,EF.Shenfenzheng, ef.RuzhiRq,ef.LiZhiRq,
+                ef.FK,isnull(ef.ShoujiHaoma,'')  AS ShoujiHaoma,'白名单' as chepaitype,mc.lane_id,H.CategoryCode AS lane_code
                 FROM {0}dbo.tb_iocar_cmd mp 
                 INNER JOIN {0}dbo.tb_iocar_dev mc ON mp.MachineID=mc.ID
+                left JOIN {0}dbo.AllCategory H ON H.CategoryID=mc.lane_id AND H.GroupName='ParkLane'
                 left JOIN {0}dbo.EmpInfo ef  ON mp.EmpID=ef.EmpId 
                 WHERE mc.produceType=1 AND  mc.deleted=0  and mc.cam_id='{1}'  and mp.OperSing=0
                 order by  mp.ID";
@@ -93,16 +94,14 @@ namespace DAL.ElveDor
                     strsql = "";
                     if (CmdType == 0)
                     {
-                        // In this query the machine table is always read from the current
-                        // database, while the command, category and employee tables use the DBName
-                        // prefix. The token comes from AllCategory.M3 of the ParkType row whose ID
+                        // The token comes from AllCategory.M3 of the ParkType row whose ID
                         // matches the command's park_id.
                         strsql = string.Format(@" SELECT top {2}  mp.EmpID, mp.ID AS comid,mp.EmpName AS name,1 AS produceType,mp.HasAdd,
                     mp.CommandNum,mp.park_id,mp.park_code,mc.cam_id,isnull(F.M3,'') AS token,CONVERT(VARCHAR(16), mp.Start_date,120) AS Start_date,CONVERT(VARCHAR(16), mp.End_date,120) AS End_date,
                     ef.Status,mp.Chepai ,EF.Shenfenzheng, ef.RuzhiRq,ef.LiZhiRq,
                     ef.FK,isnull(ef.ShoujiHaoma,'')  AS ShoujiHaoma,ef.chepaitype
                     FROM {0}dbo.tb_iocar_cmd mp 
-                    INNER JOIN dbo.tb_iocar_dev mc ON mp.MachineID=mc.ID
+                    INNER JOIN {0}dbo.tb_iocar_dev mc ON mp.MachineID=mc.ID
                     INNER JOIN {0}dbo.AllCategory F ON F.CategoryID=mp.park_id AND F.GroupName='ParkType'
                     left JOIN {0}dbo.EmpInfo ef  ON mp.EmpID=ef.EmpId 
                     WHERE mc.produceType=1 AND F.deleted=0  and mp.cam_id='{1}'  and mp.OperSing=0
@@ -125,13 +124,12 @@ namespace DAL.ElveDor
                     else if (CmdType == 2)
                     {
                         // Placeholders here are in a different order from the other queries: {1}
-                        // is the row limit, {2} the park and {3} the lane. The command table is
-                        // not prefixed with DBName, but the joined tables are.
+                        // is the row limit, {2} the park and {3} the lane.
                         string str2 = @"SELECT top {1} mp.EmpID, mp.ID AS comid,mp.EmpName AS name,1 AS produceType,mp.HasAdd,
                         mp.CommandNum,mp.park_id,mp.park_code,mc.cam_id,isnull(F.M3,'') AS token,CONVERT(VARCHAR(16), mp.Start_date,120) AS Start_date,CONVERT(VARCHAR(16), mp.End_date,120) AS End_date,
                         ef.Status,mp.Chepai ,EF.Shenfenzheng, ef.RuzhiRq,ef.LiZhiRq,
                         ef.FK,isnull(ef.ShoujiHaoma,'')  AS ShoujiHaoma,ef.chepaitype,mc.lane_id,H.CategoryCode AS lane_code
-                        FROM dbo.tb_iocar_cmd mp 
+                        FROM {0}dbo.tb_iocar_cmd mp 
                         INNER JOIN {0}dbo.tb_iocar_dev mc ON mp.MachineID=mc.ID
                         INNER JOIN {0}dbo.AllCategory F ON F.CategoryID=mp.park_id AND F.GroupName='ParkType'
                         INNER JOIN {0}dbo.AllCategory H ON H.CategoryID=mc.lane_id AND H.GroupName='ParkLane'
@@ -536,8 +534,8 @@ namespace DAL.ElveDor
             }
 
             // CommandNum 201 opens the gate (operateType "1"), and 200 in CloseDoor closes it
-            // (operateType "2"). lane_code exists only in the CmdType 2 query; with other loads,
-            // reading it throws, and the row is marked -100.
+            // (operateType "2"). lane_code exists only in the mode 1 and CmdType 2 queries; with
+            // other loads, reading it throws, and the row is marked -100.
             DataRow[] drows = dtCommand.Select(string.Format(" CommandNum='{0}'", 201));
             if (drows.Length > 0)
             {
@@ -650,15 +648,14 @@ namespace DAL.ElveDor
             string strsql = "";
             if (SiteAndAttendance.Equals("1"))
             {
-                strsql = @" UPDATE  dbo.tb_iocar_cmd SET OperSing={0},remark='{1}',OperTime='{2}' WHERE  ID={3}";
-                strsql = string.Format(strsql, newOperSing, mge.Replace("'", ""), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), comid);
+                strsql = @" UPDATE  {4}dbo.tb_iocar_cmd SET OperSing={0},remark='{1}',OperTime='{2}' WHERE  ID={3}";
+                strsql = string.Format(strsql, newOperSing, mge.Replace("'", ""), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), comid, DBName == "" ? "" : "[" + DBName + "].");
             }
             else
             {
-                // DBName is wrapped in brackets here, so an empty DBName produces "[]." in the
-                // statement.
-                strsql = @" UPDATE  [{4}].dbo.tb_iocar_cmd SET OperSing={0},remark='{1}',OperTime='{2}' WHERE  ID={3}";
-                strsql = string.Format(strsql, newOperSing, mge.Replace("'", ""), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), comid, DBName);
+                // An empty DBName means the current database, as in the queries that load the rows.
+                strsql = @" UPDATE  {4}dbo.tb_iocar_cmd SET OperSing={0},remark='{1}',OperTime='{2}' WHERE  ID={3}";
+                strsql = string.Format(strsql, newOperSing, mge.Replace("'", ""), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), comid, DBName == "" ? "" : "[" + DBName + "].");
 
             }
             return DbHelperSQL.ExecuteSql(strsql);

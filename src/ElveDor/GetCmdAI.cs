@@ -68,11 +68,12 @@ namespace DAL.ElveDor
                     // The database prefix is formatted into the text, but cam_id is bound as
                     // @cam_id. The extra format arguments are not referenced by the template.
                     sql = string.Format(@"SELECT top {2}  mp.EmpID, mp.ID AS comid,mp.EmpName AS name,mc.produceType,mp.HasAdd,
-                mp.CommandNum,mc.park_id,mc.cam_id,mc.token,CONVERT(VARCHAR(16), mp.Start_date,120) AS Start_date,CONVERT(VARCHAR(16), mp.End_date,120) AS End_date,
+                mp.CommandNum,mc.park_id,mp.park_code,mc.cam_id,mc.token,CONVERT(VARCHAR(16), mp.Start_date,120) AS Start_date,CONVERT(VARCHAR(16), mp.End_date,120) AS End_date,
                 ef.Status,mp.Chepai ,EF.Shenfenzheng,
-                ef.FK,isnull(ef.ShoujiHaoma,'')  AS ShoujiHaoma,'白名单' as chepaitype
+                ef.FK,isnull(ef.ShoujiHaoma,'')  AS ShoujiHaoma,'白名单' as chepaitype,mc.lane_id,H.CategoryCode AS lane_code,H.CategoryName AS lane_name
                 FROM {0}dbo.tb_iocar_cmd mp 
                 INNER JOIN {0}dbo.tb_iocar_dev mc ON mp.MachineID=mc.ID
+                left JOIN {0}dbo.AllCategory H ON H.CategoryID=mc.lane_id AND H.GroupName='ParkLane'
                 left JOIN {0}dbo.EmpInfo ef  ON mp.EmpID=ef.EmpId 
                 WHERE mc.produceType=2 AND mc.deleted=0  and mc.cam_id=@cam_id  and mp.OperSing=0
                 order by  mp.ID", DBName == "" ? "" : DBName + ".", _LTPCacheInfo.cam_id, TOPcount, _LTPCacheInfo.DeptID);
@@ -101,7 +102,7 @@ namespace DAL.ElveDor
                     ef.Status,mp.Chepai ,EF.Shenfenzheng, ef.RuzhiRq,ef.LiZhiRq,
                     ef.FK,isnull(ef.ShoujiHaoma,'')  AS ShoujiHaoma,ef.chepaitype
                     FROM {0}dbo.tb_iocar_cmd mp 
-                    INNER JOIN dbo.tb_iocar_dev mc ON mp.MachineID=mc.ID
+                    INNER JOIN {0}dbo.tb_iocar_dev mc ON mp.MachineID=mc.ID
                     INNER JOIN {0}dbo.AllCategory F ON F.CategoryID=mp.park_id AND F.GroupName='ParkType'
                     left JOIN {0}dbo.EmpInfo ef  ON mp.EmpID=ef.EmpId 
                     WHERE mc.produceType=2 AND F.deleted=0  and mp.cam_id=@cam_id  and mp.OperSing=0
@@ -125,14 +126,14 @@ namespace DAL.ElveDor
                     }
                     else if (CmdType == 2)
                     {
-                        // Only this query returns lane_id, lane_code and lane_name, which OpenDoor
-                        // and CloseDoor read. Rows from the other queries make those methods throw
-                        // for each row.
+                        // Only this query and mode 1's return lane_id, lane_code and lane_name,
+                        // which OpenDoor and CloseDoor read. Rows from the other queries make those
+                        // methods throw for each row.
                         sql = string.Format(@"SELECT top {1} mp.EmpID, mp.ID AS comid,mp.EmpName AS name,1 AS produceType,mp.HasAdd,
                         mp.CommandNum,mp.park_id,F.CategoryCode as park_code,mc.cam_id,isnull(F.M3,'') AS token,CONVERT(VARCHAR(16), mp.Start_date,120) AS Start_date,CONVERT(VARCHAR(16), mp.End_date,120) AS End_date,
                         ef.Status,mp.Chepai ,EF.Shenfenzheng, ef.RuzhiRq,ef.LiZhiRq,
                         ef.FK,isnull(ef.ShoujiHaoma,'')  AS ShoujiHaoma,ef.chepaitype,mc.lane_id,H.CategoryCode AS lane_code,H.CategoryName AS lane_name
-                        FROM dbo.tb_iocar_cmd mp 
+                        FROM {0}dbo.tb_iocar_cmd mp 
                         INNER JOIN {0}dbo.tb_iocar_dev mc ON mp.MachineID=mc.ID
                         INNER JOIN {0}dbo.AllCategory F ON F.CategoryID=mp.park_id AND F.GroupName='ParkType'
                         INNER JOIN {0}dbo.AllCategory H ON H.CategoryID=mc.lane_id AND H.GroupName='ParkLane'
@@ -412,7 +413,7 @@ namespace DAL.ElveDor
         }
         /// <summary>
         /// Sends operate 1 for each CommandNum 201 row. It needs the lane columns that only the
-        /// CmdType 2 query returns.
+        /// mode 1 and CmdType 2 queries return.
         /// </summary>
         public void OpenDoor()
         {
@@ -582,15 +583,15 @@ namespace DAL.ElveDor
             string sql = "";
             if (SiteAndAttendance.Equals("1"))
             {
-                sql = string.Format(@"UPDATE  dbo.tb_iocar_cmd SET OperSing={0},remark='{1}',OperTime='{2}' WHERE  ID={3}"
-                    , newOperSing, mge.Replace("'", ""), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), IdList(comid));
+                sql = string.Format(@"UPDATE  {4}dbo.tb_iocar_cmd SET OperSing={0},remark='{1}',OperTime='{2}' WHERE  ID={3}"
+                    , newOperSing, mge.Replace("'", ""), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), IdList(comid), DbPrefix(DBName));
             }
             else
             {
-                // Modes other than 1 bracket-quote the database name, doubling "]" so it cannot
-                // close the bracket early. An empty DBName gives the prefix [].
-                sql = string.Format(@"UPDATE  [{4}].dbo.tb_iocar_cmd SET OperSing={0},remark='{1}',OperTime='{2}' WHERE  ID={3}"
-                  , newOperSing, mge.Replace("'", ""), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), IdList(comid), (DBName ?? "").Replace("]", "]]"));
+                // DbPrefix bracket-quotes the database name, doubling "]" so it cannot close the
+                // bracket early. An empty DBName gives no prefix: the current database.
+                sql = string.Format(@"UPDATE  {4}dbo.tb_iocar_cmd SET OperSing={0},remark='{1}',OperTime='{2}' WHERE  ID={3}"
+                  , newOperSing, mge.Replace("'", ""), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), IdList(comid), DbPrefix(DBName));
             }
 
             return DbHelperSQL.ExecuteSql(sql);

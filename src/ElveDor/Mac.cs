@@ -164,12 +164,13 @@ namespace DAL.ElveDor
                 }
                 else
                 {
-                    // On a miss the cache is rebuilt from the database and the unknown cam_id is
-                    // recorded in tb_iocar_dev_sn, so unregistered cameras leave a trace even when
-                    // no device is returned.
+                    // On a miss the cache is rebuilt from the database and looked up again; a
+                    // cam_id still unknown is recorded in tb_iocar_dev_sn, so unregistered cameras
+                    // leave a trace even when no device is returned.
                     Setcache(0);
-                    SaveSn(cam_id);
+                    cc = (List<Model.ElveDor.tb_iocar_dev>)DataCache.GetCache(Macdata);
                     ed = cc.Where(c => c.cam_id.Equals(cam_id)).FirstOrDefault();
+                    if (ed == null) SaveSn(cam_id);
                 }
             }
             else
@@ -212,10 +213,11 @@ namespace DAL.ElveDor
                 }
                 else
                 {
-                    // A token miss only reloads the cache, with type 1 so no schema checks run,
-                    // and returns null for this call. It does not record the token the way
-                    // GetCache records a cam_id.
+                    // A token miss reloads the cache, with type 1 so no schema checks run, and
+                    // looks again. It does not record the token the way GetCache records a cam_id.
                     Setcache(1);
+                    cc = (List<Model.ElveDor.tb_iocar_dev>)DataCache.GetCache(Macdata);
+                    ed = cc.Where(c => c.token.Equals(token)).FirstOrDefault();
                 }
             }
             else

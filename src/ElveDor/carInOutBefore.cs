@@ -247,7 +247,7 @@ namespace DAL.ElveDor
             }
             else
             {
-                strSql = " UPDATE " + ThisDBName + "t_carInOutBefore SET inImgUrl=@ImgUrl,inPlateImgUrl=@PlateImgUrl WHERE parkingId=@parkingId AND outID=@ID";
+                strSql = " UPDATE " + ThisDBName + "t_carInOutBefore SET outImgUrl=@ImgUrl,outPlateImgUrl=@PlateImgUrl WHERE parkingId=@parkingId AND outID=@ID";
                 SqlParameter[] parameters = {
 					new SqlParameter("@ID", SqlDbType.Decimal),
 					new SqlParameter("@parkingId", SqlDbType.VarChar,50),

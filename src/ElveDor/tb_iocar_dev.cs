@@ -194,8 +194,8 @@ namespace DAL.ElveDor
                     SqlParameter[] laneInsertParameters = {
                             new SqlParameter("@CategoryCode", SqlText(DevregInfo.laneId)),
                             new SqlParameter("@CategoryName", ""),
-                            new SqlParameter("@M1", SqlText(DevregInfo.laneId)),
-                            new SqlParameter("@M2", SqlText(DevregInfo.parkingId)) };
+                            new SqlParameter("@M1", SqlText(DevregInfo.parkingId)),
+                            new SqlParameter("@M2", "") };
                     object objLane = DbHelperSQL.GetSingle(strLane.ToString(), laneInsertParameters);
                     if (objLane == null)
                     {
@@ -280,7 +280,7 @@ namespace DAL.ElveDor
         public bool Update(string token, string cam_id, string dbName)
         {
             StringBuilder strSql = new StringBuilder();
-            strSql.AppendFormat("update {0}tb_iocar_dev set ", (dbName == "" ? "" : "[" + (dbName ?? "").Replace("]", "]]") + "].dbo."));
+            strSql.AppendFormat("update {0}tb_iocar_dev set ", (string.IsNullOrEmpty(dbName) ? "" : "[" + dbName.Replace("]", "]]") + "].dbo."));
             // getdate() takes the time from the database server clock, not the web server's.
             strSql.Append(" connTime = getdate() , ");
             strSql.Append(" token = @token  ");
@@ -310,7 +310,7 @@ namespace DAL.ElveDor
 
             StringBuilder strSql = new StringBuilder();
             strSql.Append("select id, deleteDate, addtime, park_id, cam_name, cam_id, cam_ip, version, remark, produceType, deleted  ");
-            strSql.Append("  from tb_iocar_dev ");
+            strSql.Append("  from " + ThisDBName + "tb_iocar_dev ");
             strSql.Append(" where id=@id");
             SqlParameter[] parameters = {
 					new SqlParameter("@id", SqlDbType.Int,4)			};

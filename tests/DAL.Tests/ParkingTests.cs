@@ -35,13 +35,13 @@ namespace DAL.Tests
         static string Commands() => Rows("select OperSing,remark,HasAdd from tb_iocar_cmd order by ID");
 
         /// <summary>Camera CAM01 of park P100 on lane "2", registered as the camera reports itself, the park's token "tok", found as the handlers find it.</summary>
-        static Model.ElveDor.tb_iocar_dev Camera(int produceType)
+        static Model.ElveDor.tb_iocar_dev Camera(int produceType, string camId = "CAM01")
         {
             var reg = new ElveDor.tb_iocar_dev("HRServer");
             reg.Add(new Model.ElveDor.get_lane.Data { laneId = "2", laneName = "东门入口", parkingId = "P100" });
-            reg.Add(new Model.ElveDor.get_device.Data { deviceId = "CAM01", deviceName = "东门", deviceIp = "127.0.0.1", parkingId = "P100", laneId = "2", token = "tk" }, produceType);
+            reg.Add(new Model.ElveDor.get_device.Data { deviceId = camId, deviceName = "东门", deviceIp = "127.0.0.1", parkingId = "P100", laneId = "2", token = "tk" }, produceType);
             Database.Exec("update AllCategory set M3='tok' where GroupName='ParkType'");
-            return Mac.GetCache("CAM01", null);
+            return Mac.GetCache(camId, null);
         }
 
         /// <summary>A pending command of employee 12 for the camera, or for the whole park.</summary>
@@ -61,6 +61,11 @@ namespace DAL.Tests
             Assert.Null(Mac.GetCache("XX", null));
             Assert.Null(Mac.GetCache("XX", null));
             Assert.Equal("XX", Rows("select cam_id from tb_iocar_dev_sn"));
+            Database.Exec("insert into tb_iocar_dev(cam_id,produceType,token) values('CAM03',1,'t3'),('CAM04',1,'t4')");
+            Assert.Equal("CAM03", Mac.GetCache("CAM03", null).cam_id);
+            Assert.Equal("XX", Rows("select cam_id from tb_iocar_dev_sn"));
+            Database.Exec("insert into tb_iocar_dev(cam_id,produceType,token) values('CAM05',1,'t5')");
+            Assert.Equal("CAM05", Mac.GetCacheByToken("t5").cam_id);
             Database.Exec("insert into tb_iocar_dev(cam_id,produceType,token) values('CAM02',1,'t2')");
             Mac.ReSetMacCache();
             Assert.Equal("CAM02", Mac.GetCacheByToken("t2").cam_id);
@@ -128,11 +133,14 @@ namespace DAL.Tests
             Assert.Null(exit.lane_id);
             Assert.Equal("P100,一号车场,车场同步生成|L01,东门入口,车场通道自动生成|P200,P200,车场自动生成|L09,,车场通道自动生成",
                 Rows("select CategoryCode,CategoryName,Remark from AllCategory order by CategoryID"));
-            Assert.Equal("200,50|P100,1", Rows("select M1,M2 from AllCategory where CategoryID in (@p0,@p1) order by CategoryID", int.Parse(park), int.Parse(lane)));
+            Assert.Equal("200,50|P100,1|P200,", Rows("select M1,M2 from AllCategory where CategoryID in (@p0,@p1) or CategoryCode='L09' order by CategoryID", int.Parse(park), int.Parse(lane)));
             Assert.True(reg.Update("tk2", "CAM01", "HRServer"));
             Model.ElveDor.tb_iocar_dev read = reg.GetModel(cam.id);
             Assert.Equal("CAM01 东门 127.0.0.1 云相机 车场编号:P100 1 False", string.Join(" ", read.cam_id, read.cam_name, read.cam_ip, read.version, read.remark, read.produceType, read.deleted));
             Assert.Equal("tk2", Rows("select token from tb_iocar_dev where id=@p0", cam.id));
+            Database.Load("Site6");
+            var site = new ElveDor.tb_iocar_dev("Site6");
+            Assert.Equal("CAM06", site.GetModel(site.Add(new Model.ElveDor.get_device.Data { deviceId = "CAM06", parkingId = "P100", laneId = "L01" }, 1).id).cam_id);
         }
 
         [Fact]
@@ -208,6 +216,60 @@ namespace DAL.Tests
         }
 
         [Fact]
+        public void SiteModeOneSendsEachCommandOfTheCamera()
+        {
+            Database.Set("SiteAndAttendance", "1");
+            Cloud.Tokens["P100"] = "tk";
+            Cloud.Gates["P100/2"] = 2;
+            Model.ElveDor.tb_iocar_dev cam = Camera(1, "1001"), ai = Camera(2, "1002");
+            Cmd(cam, 101, "粤B12345"); Cmd(cam, 104, "粤B12345"); Cmd(cam, 201, "");
+            Cmd(ai, 101, "粤B54321"); Cmd(ai, 103, "粤B54321"); Cmd(ai, 200, "");
+
+            var cloud = new ElveDor.GetCmd(cam, 0);
+            cloud.AddChepai(); cloud.AddChepaiGroup(); cloud.OpenDoor();
+            var aiQueue = new GetCmdAI(ai, 0);
+            aiQueue.AddChepai(); aiQueue.DeleteChepai(); aiQueue.CloseDoor();
+
+            Assert.Equal("1,上传成功,0|1,上传成功,0|1,远程开闸成功,0|1,上传成功,0|1,上传成功,0|1,远程关闸成功,0", Commands());
+            Assert.Equal("P100/粤B12345", string.Join(" ", Cloud.Plates));
+            Assert.Equal(2, Cloud.Gates["P100/2"]);
+        }
+
+        [Fact]
+        public void EnterpriseQueuesAreReadAndWrittenInTheirOwnDatabase()
+        {
+            Database.Load("Site5");
+            Database.Set("SiteAndAttendance", "3");
+            Cloud.Gates["P100/2"] = 2;
+            var reg = new ElveDor.tb_iocar_dev("Site5");
+            reg.Add(new Model.ElveDor.get_lane.Data { laneId = "2", laneName = "东门入口", parkingId = "P100" });
+            var device = new Model.ElveDor.get_device.Data { deviceId = "CAM01", parkingId = "P100", laneId = "2" };
+            Model.ElveDor.tb_iocar_dev cam = reg.Add(device, 1);
+            device.deviceId = "CAM02";
+            Model.ElveDor.tb_iocar_dev ai = reg.Add(device, 2);
+            cam.DBName = ai.DBName = "Site5"; // as Mac's cache gives an enterprise camera in modes 3/4
+            Database.Execute("Site5", "update AllCategory set M3='tok' where GroupName='ParkType'");
+            foreach (var c in new[] { new { cam, num = 101 }, new { cam, num = 201 }, new { cam = ai, num = 101 }, new { cam = ai, num = 201 } })
+                Database.Execute("Site5", "insert into tb_iocar_cmd(MachineID,cam_id,park_id,park_code,DoType,EmpID,CommandNum,Chepai,OperSing) values(@p0,@p1,@p2,'P100',0,12,@p3,@p4,0)", c.cam.id, c.cam.cam_id, c.cam.park_id, c.num, "粤B" + c.cam.cam_id);
+
+            new ElveDor.GetCmd(cam, 0).AddChepai();
+            new ElveDor.GetCmd(cam, 2).OpenDoor();
+            new GetCmdAI(ai, 0).AddChepai();
+            new GetCmdAI(ai, 2).OpenDoor();
+
+            Assert.Equal("1,上传成功|1,远程开闸成功|1,上传成功|1,远程开闸成功", Rows("select OperSing,remark from [Site5].dbo.tb_iocar_cmd order by ID"));
+        }
+
+        [Fact]
+        public void QueueWithoutDatabaseNameWritesTheCurrentOne()
+        {
+            int a = Id("insert into tb_iocar_cmd(MachineID,OperSing) values(7,0)");
+
+            Assert.Equal(1, new ElveDor.GetCmd(null, true).Updata(1, a.ToString(), "ok"));
+            Assert.Equal(1, new GetCmdAI(null, true).Updata(-100, a.ToString(), "no"));
+        }
+
+        [Fact]
         public void WritesCloudCommandOutcomesByIdList()
         {
             string insert = "insert into tb_iocar_cmd(MachineID,Chepai,HasAdd,OperSing) values(7,@p0,1,0)";
@@ -278,7 +340,8 @@ namespace DAL.Tests
             Assert.False(journal.UpdateImage(pic));
             Model.ElveDor.t_carInOutBefore row = journal.GetModel(id);
             Assert.Equal($"1001 L01 {at} 2002 L02 {at.AddHours(2)} tk 5.5", $"{row.inID} {row.inLaneId} {row.inTime} {row.outID} {row.outLaneId} {row.outTime} {row.token} {row.totalFee:0.0}");
-            Assert.Equal("http://127.0.0.1/a.jpg,http://127.0.0.1/p.jpg", Rows("select inImgUrl,inPlateImgUrl from t_carInOutBefore"));
+            Assert.True(journal.UpdateImage(new Model.ElveDor.get_carInOutBeforePic { direction = 1, id = 2002, parkingId = "P100", imgUrl = "http://127.0.0.1/b.jpg", plateImgUrl = "http://127.0.0.1/q.jpg" }));
+            Assert.Equal("http://127.0.0.1/a.jpg,http://127.0.0.1/p.jpg,http://127.0.0.1/b.jpg,http://127.0.0.1/q.jpg", Rows("select inImgUrl,inPlateImgUrl,outImgUrl,outPlateImgUrl from t_carInOutBefore"));
 
             Database.Load("Site4"); // an enterprise database of modes 3/4, which Mac.IniSql never touches
             var history = new ElveDor.tb_iocar_history("Site4");
