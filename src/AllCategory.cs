@@ -39,7 +39,7 @@ namespace DAL
         /// </summary>
         public int AddNoHas(Model.AllCategory model)
         {
-            string strSql = "if not exists(select * from " + ThisDBName + "AllCategory where GroupName=@GroupName AND CategoryName=@CategoryName AND Deleted=0)\r\n                begin\r\n                insert into " + ThisDBName + "AllCategory(CategoryCode,CategoryName,GroupName,Remark,Deleted,Rank, M1, M2, M3, M4) \r\n                values (@CategoryCode,@CategoryName,@GroupName,@Remark,@Deleted,@Rank, @M1, @M2, @M3, @M4);\r\n                end ";
+            string strSql = "if not exists(select * from " + ThisDBName + "AllCategory where GroupName=@GroupName AND CategoryName=@CategoryName AND Deleted=0)\r\n                begin\r\n                insert into " + ThisDBName + "AllCategory(CategoryCode,CategoryName,GroupName,Remark,Deleted,Rank, M1, M2, M3, M4) \r\n                values (@CategoryCode,@CategoryName,@GroupName,@Remark,@Deleted,@Rank, @M1, @M2, @M3, @M4);select @@IDENTITY\r\n                end ";
             SqlParameter[] parameters = {
 					new SqlParameter("@CategoryCode", SqlDbType.VarChar, 50){ Value = model.CategoryCode },
 					new SqlParameter("@CategoryName", SqlDbType.NVarChar,100){ Value = model.CategoryName },

@@ -228,12 +228,12 @@ namespace DAL
                 {
                     // The four conditions select any pass whose validity period overlaps the
                     // calendar day of CheckTime, from 00:00 to 23:59.
-                    string strSql = string.Format(@" SELECT EmpId,FKCQ,FKZYAddressIDS,FKZYAddress,CASE ISNULL(Status,3) WHEN -1 THEN -1 WHEN 1 THEN 1  ELSE 0 END AS Status FROM FKInfo WHERE SFZHM='{1}' and  (
+                    string strSql = string.Format(@" SELECT EmpId,FKCQ,FKZYAddressIDS,FKZYAddress,CASE ISNULL(Status,3) WHEN -1 THEN -1 WHEN 1 THEN 1  ELSE 0 END AS Status FROM {2}FKInfo WHERE SFZHM='{1}' and  (
                                     FKYXkssj between '{0}' and  '{0} 23:59' 
                                     or  FKYXjssj between '{0}' and  '{0} 23:59'  
                                     or '{0}' between  FKYXkssj and  FKYXjssj 
                                     or '{0} 23:59' between  FKYXkssj and  FKYXjssj 
-                                    ) ", CheckTime.ToString("yyyy-MM-dd"), SafeSql(Shenfenzheng));
+                                    ) ", CheckTime.ToString("yyyy-MM-dd"), SafeSql(Shenfenzheng), ThisDBName);
                     DataTable dt = DbHelperSQL.Query(strSql).Tables[0];
                     list = new List<FKUserDetailBase_HL>();
                     for (int i = 0; i < dt.Rows.Count; i++)

@@ -423,9 +423,9 @@ namespace DAL
 
 
                         txt_icNumber = dt.Rows[i]["IC"].ToString().Trim();
-                        if (model.ic.Length == 15 || txt_icNumber.Length == 18)//15、18位是身份证号
+                        if (txt_icNumber.Length == 15 || txt_icNumber.Length == 18)//15、18位是身份证号
                         {
-                            model.ic = "";
+                            txt_icNumber = "";
                         }
 
                         if (sn.StartsWith("P") && sn.Length > 10)
@@ -434,7 +434,7 @@ namespace DAL
                         }
                         else
                         {
-                            model.ic = formatTxt(dt.Rows[i]["IC"].ToString(), id_cardLen, "0", false).Trim();
+                            model.ic = formatTxt(txt_icNumber, id_cardLen, "0", false).Trim();
                         }
 
                         model.finger_template = "";
@@ -637,7 +637,7 @@ namespace DAL
                         model.id_card = dt.Rows[i]["id_card"].ToString();
 
                         txt_icNumber = dt.Rows[i]["IC"].ToString().Trim();
-                        if (UseFk && model.ic.IndexOf("FK") >= 0)
+                        if (UseFk && txt_icNumber.IndexOf("FK") >= 0)
                         {
                             txt_icNumber = "";
                         }
@@ -649,7 +649,7 @@ namespace DAL
                         }
                         else
                         {
-                            model.ic = formatTxt(dt.Rows[i]["IC"].ToString(), id_cardLen, "0", false).Trim();
+                            model.ic = formatTxt(txt_icNumber, id_cardLen, "0", false).Trim();
                         }
                         model.finger_template = "";
                         model.enroll_type = dt.Rows[i]["enroll_type"].ToString();

@@ -304,24 +304,25 @@ namespace DAL
 		/// </summary>
 		public bool UpdateStatus(int flag, string strParkType)
 		{
-			// Sets Flag to 1 for every permit still valid today. The flag argument is not used.
+			// Sets Flag to the flag argument for every permit still valid today.
 			string strSql = "";
             if (strParkType=="")
             {
                 // EndDate is compared with today's date at midnight as 'yyyy-MM-dd', so a permit
                 // ending today still counts.
-                strSql = string.Format(@" UPDATE tb_iocar_emp SET Flag=1
+                strSql = string.Format(@" UPDATE tb_iocar_emp SET Flag=@Flag
                  WHERE  ISNULL(ParkTypeIDS,'')<>'' AND EndDate>='{0}' ", DateTime.Today.ToString("yyyy-MM-dd"));
             }
             else
             {
-                strSql = string.Format(@" UPDATE tb_iocar_emp SET Flag=1
+                strSql = string.Format(@" UPDATE tb_iocar_emp SET Flag=@Flag
                  WHERE  ISNULL(ParkTypeIDS,'')<>'' AND EndDate>='{0}' AND @ParkType in (select short_str FROm [dbo].[split](ParkTypeIDS, ','))", DateTime.Today.ToString("yyyy-MM-dd"));
             }
 			// If strParkType is null, it becomes an empty string, which matches no item in the
 			// filtered branch, so no rows change.
 			SqlParameter[] parameters = {
-					new SqlParameter("@ParkType", SqlDbType.VarChar){Value = (object)strParkType ?? ""}};
+					new SqlParameter("@ParkType", SqlDbType.VarChar){Value = (object)strParkType ?? ""},
+					new SqlParameter("@Flag", SqlDbType.Int,4){Value = flag}};
            
 			int rows=DbHelperSQL.ExecuteSql(strSql, parameters);
 			if (rows > 0)

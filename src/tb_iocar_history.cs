@@ -72,10 +72,9 @@ namespace DAL
             strSql.Append("ImgName=@ImgName,");
             strSql.Append("ImgUrl=@ImgUrl,");
             strSql.Append("ID=@ID");
-            // The WHERE clause needs every column to match the new values, including CarPlate and
-            // ioTime, which are not in the SET list. A row is counted only when it already holds
-            // these values. Any NULL column never matches.
-            strSql.Append(" where DataID=@DataID and nodeName=@nodeName and nodeflag=@nodeflag and nodeaddr=@nodeaddr and CarPlate=@CarPlate and ioTime=@ioTime and ImgName=@ImgName and ImgUrl=@ImgUrl and ID=@ID ");
+            // The row is found by ID, as Add and UpdateImage find it; CarPlate and ioTime are bound
+            // but not changed.
+            strSql.Append(" where ID=@ID ");
             SqlParameter[] parameters = {
 					new SqlParameter("@DataID", SqlDbType.VarChar,50),
 					new SqlParameter("@nodeName", SqlDbType.VarChar,50),

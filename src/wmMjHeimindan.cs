@@ -47,7 +47,7 @@ namespace DAL
             SqlParameter[] parameters = {
                     new SqlParameter("@inout", SqlDbType.Int,4){Value = mac.inout},
 					new SqlParameter("@LastTime", SqlDbType.DateTime){Value = dtChecktime},
-					new SqlParameter("@Shenfenzheng", SqlDbType.VarChar,18){Value = Shenfenzheng}};
+					new SqlParameter("@Shenfenzheng", SqlDbType.VarChar,36){Value = Shenfenzheng}};
 
 
             int rows = DbHelperSQL.ExecuteSql(strSql.ToString(), parameters);

@@ -99,6 +99,23 @@ namespace DAL.Tests
             Assert.Equal(Enrolled(c1, "12345600", "5", "AQID"), new GetRequest(device).GetAddempsItem(device.machine_sn, device.devType));
         }
 
+        [Theory]
+        [InlineData("1", "P0000000000001", "110101199001011234", false, "")]
+        [InlineData("1", "SN001", "110101199001011234", false, "0000000000")]
+        [InlineData("2", "P0000000000001", "FK0001", true, "")]
+        [InlineData("2", "SN001", "FK0001", true, "0000000000")]
+        public void EnrolSendsNoCardForIdNumberOrVisitorMark(string mode, string sn, string card, bool fk, string ic)
+        {
+            Database.Set("SiteAndAttendance", mode);
+            Model.LTPCache device = Device(sn);
+            Directory.CreateDirectory(Path.Combine(Database.Dir, "faces"));
+            File.WriteAllBytes(Path.Combine(Database.Dir, "faces", "1.jpg"), new byte[] { 1, 2, 3 });
+            Emp(1, 1, card, 0, new byte[] { 1, 2, 3 }, photo: "faces/1.jpg", fk: fk);
+            int c1 = Cmd(105);
+
+            Assert.Equal(Enrolled(c1, ic, "0", "AQID", mode == "1" ? "null" : "\"\""), new GetRequest(device).GetAddempsItem(sn, device.devType));
+        }
+
         [Fact]
         public void DeleteAndUserListCommands()
         {

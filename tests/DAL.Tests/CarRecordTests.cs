@@ -64,14 +64,16 @@ namespace DAL.Tests
             Assert.Equal(3, dal.GetXFData("", "2024-01-01").Rows.Count);
             Assert.Equal(0, dal.GetXFData("", "2024-05-02").Rows.Count);
 
-            Assert.True(dal.UpdateStatus(0, "3"));
+            Assert.True(dal.UpdateStatus(1, "3"));
             Assert.Equal(new object[] { 1, 0, 0 }, Flags());
-            Assert.True(dal.UpdateStatus(0, ""));
+            Assert.True(dal.UpdateStatus(1, ""));
             Assert.Equal(new object[] { 1, 1, 0 }, Flags());
             Assert.True(dal.UpdateStatus(5, 9));
             Assert.Equal(new object[] { 1, 1, 5 }, Flags());
             Assert.True((DateTime.Now - dal.GetModel(9).XFTime.Value).TotalMinutes < 1);
             Assert.False(dal.UpdateStatus(5, 10));
+            Assert.True(dal.UpdateStatus(0, ""));
+            Assert.Equal(new object[] { 0, 0, 5 }, Flags());
         }
 
         private static object[] Flags()
@@ -92,6 +94,9 @@ namespace DAL.Tests
             Assert.Equal(new object[] { 1001, "b.jpg", h.DataID, DBNull.Value }, Database.Query("select ID,ImgName,DataID,WebSerId from tb_iocar_history").Rows[0].ItemArray);
             Assert.True(Guid.TryParse(h.DataID, out _));
             Assert.True(dal.Update(h));
+            h.nodeflag = "out";
+            Assert.True(dal.Update(h));
+            Assert.Equal("out", Database.Query("select nodeflag from tb_iocar_history").Rows[0][0]);
 
             Model.tb_iocar_history w = new Model.tb_iocar_history { ID = 1001, nodeName = "East gate", CarPlate = "A12345", ioTime = h.ioTime, ImgName = "c.jpg", DataID = "d2", WebSerId = "W1" };
             dal.Add(w, "[HRServer].dbo.");

@@ -142,13 +142,14 @@ namespace DAL.Tests
             Assert.Empty(cats.GetModelList("ParkType"));
 
             int id = cats.Add(new Model.AllCategory { CategoryCode = "P1", CategoryName = "一号", GroupName = "ParkType", Remark = "", M3 = "tok" });
-            cats.AddNoHas(new Model.AllCategory { CategoryCode = "P9", CategoryName = "一号", GroupName = "ParkType", Remark = "" });
-            cats.AddNoHas(new Model.AllCategory { CategoryCode = "P2", CategoryName = "二号", GroupName = "ParkType", Remark = "" });
+            Assert.Equal(0, cats.AddNoHas(new Model.AllCategory { CategoryCode = "P9", CategoryName = "一号", GroupName = "ParkType", Remark = "" }));
+            int p2 = cats.AddNoHas(new Model.AllCategory { CategoryCode = "P2", CategoryName = "二号", GroupName = "ParkType", Remark = "" });
 
             Assert.True(cats.Exists(id));
             Assert.False(cats.Exists(id + 9));
             Model.AllCategory model = cats.GetModel(id);
             Assert.Equal("P1 一号 ParkType tok", $"{model.CategoryCode} {model.CategoryName} {model.GroupName} {model.M3}");
+            Assert.Equal("P2", cats.GetModel(p2)?.CategoryCode);
             Assert.Empty(cats.GetModelList("ParkType"));
             cats.ReSetMacCache("ParkType");
             Assert.Equal("P1 P2", string.Join(" ", cats.GetModelList("ParkType").Select(c => c.CategoryCode)));

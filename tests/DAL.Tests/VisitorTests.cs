@@ -101,6 +101,19 @@ namespace DAL.Tests
         }
 
         [Fact]
+        public void ChecksVisitorPassInTheSiteDatabase()
+        {
+            DateTime day = new DateTime(2024, 5, 1);
+            Database.Execute("HL", "insert into FKInfo(EmpID,Name,SFZHM,FKYXkssj,FKYXjssj,FKCQ,FKZYAddressIDS,Status,isOk,isSuiCong) values(60,'Zhou','S6',@p0,@p1,'North','7',1,1,0)", day.AddHours(8), day.AddHours(18));
+            Model.LTPCache mac = cache.GetCache("SN001");
+            mac.FKZYAddress = 7;
+
+            AISnapRec info = new AISnapRec();
+            new FKUserDetail("HL").GetEmpHLFKByCache(mac, day.AddHours(10), "S6", ref info);
+            Assert.Equal(new object[] { 60, "FKInfo", 0 }, new object[] { info.EmpId, info.SourceTable, info.ValidStatus });
+        }
+
+        [Fact]
         public void RecordsPassWithTemperature()
         {
             Model.LTPCache mac = cache.GetCache("SN001");
