@@ -29,6 +29,7 @@ namespace DBUtility
         public static string MitenixUrlAI { get { return Setting("MitenixUrlAI"); } }
         public static bool FaceCyMustPhoto { get { return Setting("FaceCyMustPhoto") == "1"; } }
         public static bool WriteDebugLog { get { return Setting("WriteDebugLog") == "1"; } }
+        public static string AdminMendPassword { get { return Setting("AdminMendPassword"); } }
 
         /// <summary>
         /// Whether the serial belongs to a YuFan-made terminal (their serials start with "YF").

@@ -285,11 +285,11 @@ namespace DAL.WelleTra
                     pCommandReturn.dev_set.Add(new devPara("qrcode_passtime", model.qrcode_passtime.ToString(), "000000"));
                     pCommandReturn.dev_set.Add(new devPara("realy_open", "3", "000000"));
                     pCommandReturn.dev_set.Add(new devPara("free_card", model.free_card.ToString(), "000000"));
-                    pCommandReturn.dev_set.Add(new devPara("admin_mend_password1", "01234567890", "000000"));
-                    pCommandReturn.dev_set.Add(new devPara("admin_mend_password2", "01234567890", "000000"));
-                    pCommandReturn.dev_set.Add(new devPara("admin_mend_password3", "01234567890", "000000"));
-                    pCommandReturn.dev_set.Add(new devPara("admin_mend_password4", "01234567890", "000000"));
-                    pCommandReturn.dev_set.Add(new devPara("admin_mend_password5", "01234567890", "000000"));
+                    pCommandReturn.dev_set.Add(new devPara("admin_mend_password1", DBUtility.Util.AdminMendPassword, "000000"));
+                    pCommandReturn.dev_set.Add(new devPara("admin_mend_password2", DBUtility.Util.AdminMendPassword, "000000"));
+                    pCommandReturn.dev_set.Add(new devPara("admin_mend_password3", DBUtility.Util.AdminMendPassword, "000000"));
+                    pCommandReturn.dev_set.Add(new devPara("admin_mend_password4", DBUtility.Util.AdminMendPassword, "000000"));
+                    pCommandReturn.dev_set.Add(new devPara("admin_mend_password5", DBUtility.Util.AdminMendPassword, "000000"));
                     if (string.IsNullOrEmpty(model.admin_id))
                     {
                         pCommandReturn.dev_set.Add(new devPara("admin_id", "", "000000"));
@@ -547,11 +547,11 @@ namespace DAL.WelleTra
                     pCommandReturn.dev_set.Add(new devPara("qrcode_passtime", model.qrcode_passtime.ToString(), "000000"));
                     pCommandReturn.dev_set.Add(new devPara("realy_open", "3", "000000"));
                     pCommandReturn.dev_set.Add(new devPara("free_card", model.free_card.ToString(), "000000"));
-                    pCommandReturn.dev_set.Add(new devPara("admin_mend_password1", "01234567890", "000000"));
-                    pCommandReturn.dev_set.Add(new devPara("admin_mend_password2", "01234567890", "000000"));
-                    pCommandReturn.dev_set.Add(new devPara("admin_mend_password3", "01234567890", "000000"));
-                    pCommandReturn.dev_set.Add(new devPara("admin_mend_password4", "01234567890", "000000"));
-                    pCommandReturn.dev_set.Add(new devPara("admin_mend_password5", "01234567890", "000000"));
+                    pCommandReturn.dev_set.Add(new devPara("admin_mend_password1", DBUtility.Util.AdminMendPassword, "000000"));
+                    pCommandReturn.dev_set.Add(new devPara("admin_mend_password2", DBUtility.Util.AdminMendPassword, "000000"));
+                    pCommandReturn.dev_set.Add(new devPara("admin_mend_password3", DBUtility.Util.AdminMendPassword, "000000"));
+                    pCommandReturn.dev_set.Add(new devPara("admin_mend_password4", DBUtility.Util.AdminMendPassword, "000000"));
+                    pCommandReturn.dev_set.Add(new devPara("admin_mend_password5", DBUtility.Util.AdminMendPassword, "000000"));
                     if (string.IsNullOrEmpty(model.admin_id))
                     {
                         pCommandReturn.dev_set.Add(new devPara("admin_id", "", "000000"));
@@ -995,8 +995,9 @@ namespace DAL.WelleTra
                     result = Newtonsoft.Json.JsonConvert.SerializeObject(pCommandReturn);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                DBUtility.LogManage.WriteLog11(Model.AccessLog.AllLogType.heartbeat.ToString(), "heartbeat-GetDeleteempsItem-删除人员: " + ex.Message);
             }
             finally { }
             return result;
@@ -1068,8 +1069,9 @@ namespace DAL.WelleTra
                     result = Newtonsoft.Json.JsonConvert.SerializeObject(upgradedevs);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                DBUtility.LogManage.WriteLog11(Model.AccessLog.AllLogType.heartbeat.ToString(), "heartbeat-upgradedevs-设备升级: " + ex.Message);
             }
             finally { }
             return result;

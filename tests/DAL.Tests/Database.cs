@@ -46,6 +46,7 @@ namespace DAL.Tests
             Settings["DownloadUrl"] = "http://127.0.0.1:8080/upgrade.bin";
             Settings["DownloadFaceFeeUrl"] = "";
             Settings["FaceCyMustPhoto"] = "0";
+            Settings["AdminMendPassword"] = "97531";
             WriteSettings();
             Load("HRServer");
             Load("HL");
