@@ -30,10 +30,16 @@ namespace DAL.WelleTra
         {
 
             // Today's date is joined with the given times, so the result is a string comparison
-            // that SQL Server converts. A period that crosses midnight gives an end earlier than
-            // the start and matches nothing.
-            string bTime2 = System.DateTime.Now.ToString("yyyy-MM-dd") + " " + bTime;
-            string eTime2 = System.DateTime.Now.ToString("yyyy-MM-dd") + " " + eTime;
+            // that SQL Server converts. A period that crosses midnight (start later than end, as in
+            // GetModel) runs from its start on one day to its end on the next: from today when the
+            // start has passed, otherwise from yesterday.
+            System.DateTime bDay = System.DateTime.Now, eDay = bDay;
+            if (string.Compare(bTime, eTime) > 0)
+            {
+                if (string.Compare(bDay.ToString("HH:mm"), bTime) >= 0) eDay = eDay.AddDays(1); else bDay = bDay.AddDays(-1);
+            }
+            string bTime2 = bDay.ToString("yyyy-MM-dd") + " " + bTime;
+            string eTime2 = eDay.ToString("yyyy-MM-dd") + " " + eTime;
             StringBuilder sb = new StringBuilder();
             sb.AppendFormat("SELECT COUNT(1) a  FROM {0}cyBill WHERE type=6 AND KH=@KH AND rq >= @BeginTime AND rq <=@EndTime AND CardName=@CardName   ", ThisDBName);
 

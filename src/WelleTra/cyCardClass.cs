@@ -233,11 +233,11 @@ namespace DAL.WelleTra
             string orderColumn = QuoteColumnName(order);
             // Only the column name is spliced into the SQL, and it is quoted first; values still
             // travel as parameters.
-            string sql = string.Format(@"SELECT TOP 1 {0} FROM {1}cyCardClass  ORDER BY {0} ", orderColumn, ThisDBName);
+            string sql = string.Format(@"SELECT TOP 1 {0} FROM {1}cyCardClass WHERE {0} IS NOT NULL ORDER BY {0} ", orderColumn, ThisDBName);
             SqlParameter[] parameters = new SqlParameter[0];
             if (!string.IsNullOrEmpty(classNOs))
             {
-                sql = string.Format(@"SELECT TOP 1 {0}   FROM {1}cyCardClass where ClassNO IN(select short_str FROm [dbo].[split](@classNOs, ','))  ORDER BY  {0}", orderColumn, ThisDBName);
+                sql = string.Format(@"SELECT TOP 1 {0}   FROM {1}cyCardClass where {0} IS NOT NULL AND ClassNO IN(select short_str FROm [dbo].[split](@classNOs, ','))  ORDER BY  {0}", orderColumn, ThisDBName);
                 parameters = new SqlParameter[] {
                     new SqlParameter("@classNOs", SqlDbType.VarChar,8000) };
                 parameters[0].Value = classNOs;
@@ -245,14 +245,14 @@ namespace DAL.WelleTra
             try
             {
                 DataSet ds = DbHelperSQL.Query(sql, parameters);
-                // Reads the column by its raw name, not the quoted one. Rows[0] throws when
-                // nothing matches, and a null minimum fails to parse.
+                // Reads the column by its raw name, not the quoted one. Nulls are left out, since an
+                // ascending sort puts them first; Rows[0] throws when nothing matches.
                 int jg = Convert.ToInt32(decimal.Parse(ds.Tables[0].Rows[0][order].ToString()) * 100);
                 return jg;
             }
             catch (Exception)
             {
-                // No rows, a null value, a bad column or a database error all come back as 0, the
+                // No rows (or only nulls), a bad column or a database error all come back as 0, the
                 // same as a real minimum of zero.
                 return 0;
             }

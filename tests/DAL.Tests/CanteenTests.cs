@@ -78,11 +78,13 @@ namespace DAL.Tests
             Assert.Equal("09:00:59", (string)para["time_period"][0]["end_time"]);
             Assert.Equal("23:59:59", (string)para["time_period"][1]["end_time"]);
             Assert.Equal(new[] { 1, 2 }, para["emp_type"].Select(t => (int)t["group"]));
+            Assert.Equal(Enumerable.Repeat("97531", 5), para["dev_set"].Where(d => ((string)d["name"]).StartsWith("admin_mend_password")).Select(d => (string)d["str_value"]));
 
             JObject records = JObject.Parse(cmd.GetMacJL("SN200", ref has));
             Assert.Equal(id[1], (string)records["transaction_id"]);
             AssertSigned(records);
             Assert.Equal(1, (int)records["dev_set"].First(d => (string)d["name"] == "restore_record")["int_value"]);
+            Assert.Equal("97531", (string)records["dev_set"].First(d => (string)d["name"] == "admin_mend_password1")["str_value"]);
 
             JObject add = JObject.Parse(cmd.GetAddempsItem("SN200", 200, ref has));
             Assert.Equal(id[2], (string)add["transaction_id"]);
@@ -236,6 +238,10 @@ namespace DAL.Tests
             Assert.False(bill.HasFeeRecord(7, "C002", Today));
             Assert.Equal(1, bill.HasFeeRecordInt(7, "C001", Today));
             Assert.Equal(1, new cyCanCi(Mac.DBName).GetXiaoFei("06:00", "09:00", Card, 5));
+            // A period across midnight: whichever night it is now, one of these two falls in it.
+            Row("cyBill", "type,KH,CardName,je,rq", 6, 5, Card, 1m, DateTime.Today.AddHours(1));
+            Row("cyBill", "type,KH,CardName,je,rq", 6, 5, Card, 1m, DateTime.Today.AddHours(23));
+            Assert.Equal(1, new cyCanCi(Mac.DBName).GetXiaoFei("22:00", "02:00", Card, 5));
 
             Assert.Equal(0m, bill.GenYK(7, "C001", Today));
             Row("cyBill1Days", "empid,je,type,rq,cc,bcjcRq", 7, 3m, 11, DateTime.Now, "C001", Today);
@@ -318,6 +324,7 @@ namespace DAL.Tests
             Row("cyCardClass", "ClassNO,ClassName,wbyxjc,MaxJeOnce,dje2", "1", "Staff", true, 30m, 3.50m);
             Row("cyCardClass", "ClassNO,ClassName,wbyxjc,dje2", "2", "Guest", false, 4m);
             Row("cyCardClass", "ClassNO,ClassName,wbyxjc,dje2", "3", "Vip", false, 2m);
+            Row("cyCardClass", "ClassNO,ClassName,wbyxjc", "4", "NoPrice", false);
             WelleTra.cyCardClass classes = new WelleTra.cyCardClass(Mac.DBName);
 
             Model.WelleTra.cyCardClass staff = classes.GetModelByCache("1");
@@ -329,6 +336,7 @@ namespace DAL.Tests
             Assert.True(classes.Exists(2));
             Assert.Equal(350, classes.GetModelbyCCDj("dje2", "1,2"));
             Assert.Equal(200, classes.GetModelbyCCDj("dje2", ""));
+            Assert.Equal(350, classes.GetModelbyCCDj("dje2", "1,4"));
 
             WelleTra.cyCanCi periods = new WelleTra.cyCanCi(Mac.DBName);
             Assert.Equal(new[] { "C001", "C004" }, periods.GetList().Select(p => p.XH));
