@@ -757,7 +757,6 @@ namespace DAL.WelleTra
                                 Updata(-100, ComID, "无人脸照片");
                                 continue;
                             }
-                            transaction_id.Add(dt.Rows[i]["comid"].ToString());
                             w = new Whitelist();
                             w.rec_id = dt.Rows[i]["EmpID"].ToString();
                             w.emp_id = dt.Rows[i]["user_id"].ToString();
@@ -855,6 +854,7 @@ namespace DAL.WelleTra
                                     continue;
                                 }
                             }
+                            transaction_id.Add(dt.Rows[i]["comid"].ToString());
                             pCommandReturn.whitelist.Add(w);
                         }
                         catch (Exception ex)

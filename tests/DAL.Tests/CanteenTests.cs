@@ -119,7 +119,10 @@ namespace DAL.Tests
             Row("cyCard", "id,empid,KH,CardName,State,CardLevel", 2, 9, 6, "0000000009", 0, 3);
             Row("EmpInfo", "EmpID,Name,Status", 10, "Sun", 1);
             Row("cyCard", "id,empid,KH,CardName,State,CardLevel", 3, 10, 7, "0000000010", 0, 2);
-            foreach (int e in new[] { 7, 9, 10 })
+            Row("EmpInfo", "EmpID,Name,Status", 11, "Zhou", 1);
+            Row("cyCard", "id,empid,KH,CardName,State,CardLevel", 4, 11, 8, "0000000011", 0, 2);
+            Row("RsEmpPhoto", "EmpID,ByteData,ImageUrl,Random", 11, new byte[500], "", 0);
+            foreach (int e in new[] { 7, 9, 10, 11 })
                 Row("cyMacEmp", "MachineID,machine_sn,EmpID,CommandNum,OperSing", 1, "SN200", e, 105, 0);
             string photos = System.IO.Path.Combine(Database.Dir, "Resources", "RsEmpPhoto");
             System.IO.Directory.CreateDirectory(photos);
@@ -135,7 +138,7 @@ namespace DAL.Tests
             DataTable rows = Query("select r.ImageUrl,r.Random,e.editdate from RsEmpPhoto r join EmpInfo e on e.EmpID=r.EmpID");
             Assert.Equal(new object[] { "/Resources/RsEmpPhoto/7.jpg", 1 }, rows.Rows[0].ItemArray.Take(2));
             Assert.NotEqual(DBNull.Value, rows.Rows[0]["editdate"]);
-            Assert.Equal(new[] { "", "设备参数未授权该类卡消费", "无人脸照片" }, Query("select remark from cyMacEmp order by ID").Rows.Cast<DataRow>().Select(r => r[0] as string ?? ""));
+            Assert.Equal(new[] { "", "设备参数未授权该类卡消费", "无人脸照片", "无照片" }, Query("select remark from cyMacEmp order by ID").Rows.Cast<DataRow>().Select(r => r[0] as string ?? ""));
         }
 
         [Fact]
