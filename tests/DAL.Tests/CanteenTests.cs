@@ -78,11 +78,13 @@ namespace DAL.Tests
             Assert.Equal("09:00:59", (string)para["time_period"][0]["end_time"]);
             Assert.Equal("23:59:59", (string)para["time_period"][1]["end_time"]);
             Assert.Equal(new[] { 1, 2 }, para["emp_type"].Select(t => (int)t["group"]));
+            Assert.Equal(Enumerable.Repeat("97531", 5), para["dev_set"].Where(d => ((string)d["name"]).StartsWith("admin_mend_password")).Select(d => (string)d["str_value"]));
 
             JObject records = JObject.Parse(cmd.GetMacJL("SN200", ref has));
             Assert.Equal(id[1], (string)records["transaction_id"]);
             AssertSigned(records);
             Assert.Equal(1, (int)records["dev_set"].First(d => (string)d["name"] == "restore_record")["int_value"]);
+            Assert.Equal("97531", (string)records["dev_set"].First(d => (string)d["name"] == "admin_mend_password1")["str_value"]);
 
             JObject add = JObject.Parse(cmd.GetAddempsItem("SN200", 200, ref has));
             Assert.Equal(id[2], (string)add["transaction_id"]);
@@ -117,7 +119,10 @@ namespace DAL.Tests
             Row("cyCard", "id,empid,KH,CardName,State,CardLevel", 2, 9, 6, "0000000009", 0, 3);
             Row("EmpInfo", "EmpID,Name,Status", 10, "Sun", 1);
             Row("cyCard", "id,empid,KH,CardName,State,CardLevel", 3, 10, 7, "0000000010", 0, 2);
-            foreach (int e in new[] { 7, 9, 10 })
+            Row("EmpInfo", "EmpID,Name,Status", 11, "Zhou", 1);
+            Row("cyCard", "id,empid,KH,CardName,State,CardLevel", 4, 11, 8, "0000000011", 0, 2);
+            Row("RsEmpPhoto", "EmpID,ByteData,ImageUrl,Random", 11, new byte[500], "", 0);
+            foreach (int e in new[] { 7, 9, 10, 11 })
                 Row("cyMacEmp", "MachineID,machine_sn,EmpID,CommandNum,OperSing", 1, "SN200", e, 105, 0);
             string photos = System.IO.Path.Combine(Database.Dir, "Resources", "RsEmpPhoto");
             System.IO.Directory.CreateDirectory(photos);
@@ -133,7 +138,7 @@ namespace DAL.Tests
             DataTable rows = Query("select r.ImageUrl,r.Random,e.editdate from RsEmpPhoto r join EmpInfo e on e.EmpID=r.EmpID");
             Assert.Equal(new object[] { "/Resources/RsEmpPhoto/7.jpg", 1 }, rows.Rows[0].ItemArray.Take(2));
             Assert.NotEqual(DBNull.Value, rows.Rows[0]["editdate"]);
-            Assert.Equal(new[] { "", "设备参数未授权该类卡消费", "无人脸照片" }, Query("select remark from cyMacEmp order by ID").Rows.Cast<DataRow>().Select(r => r[0] as string ?? ""));
+            Assert.Equal(new[] { "", "设备参数未授权该类卡消费", "无人脸照片", "无照片" }, Query("select remark from cyMacEmp order by ID").Rows.Cast<DataRow>().Select(r => r[0] as string ?? ""));
         }
 
         [Fact]
@@ -236,6 +241,10 @@ namespace DAL.Tests
             Assert.False(bill.HasFeeRecord(7, "C002", Today));
             Assert.Equal(1, bill.HasFeeRecordInt(7, "C001", Today));
             Assert.Equal(1, new cyCanCi(Mac.DBName).GetXiaoFei("06:00", "09:00", Card, 5));
+            // A period across midnight: whichever night it is now, one of these two falls in it.
+            Row("cyBill", "type,KH,CardName,je,rq", 6, 5, Card, 1m, DateTime.Today.AddHours(1));
+            Row("cyBill", "type,KH,CardName,je,rq", 6, 5, Card, 1m, DateTime.Today.AddHours(23));
+            Assert.Equal(1, new cyCanCi(Mac.DBName).GetXiaoFei("22:00", "02:00", Card, 5));
 
             Assert.Equal(0m, bill.GenYK(7, "C001", Today));
             Row("cyBill1Days", "empid,je,type,rq,cc,bcjcRq", 7, 3m, 11, DateTime.Now, "C001", Today);
@@ -318,6 +327,7 @@ namespace DAL.Tests
             Row("cyCardClass", "ClassNO,ClassName,wbyxjc,MaxJeOnce,dje2", "1", "Staff", true, 30m, 3.50m);
             Row("cyCardClass", "ClassNO,ClassName,wbyxjc,dje2", "2", "Guest", false, 4m);
             Row("cyCardClass", "ClassNO,ClassName,wbyxjc,dje2", "3", "Vip", false, 2m);
+            Row("cyCardClass", "ClassNO,ClassName,wbyxjc", "4", "NoPrice", false);
             WelleTra.cyCardClass classes = new WelleTra.cyCardClass(Mac.DBName);
 
             Model.WelleTra.cyCardClass staff = classes.GetModelByCache("1");
@@ -329,6 +339,7 @@ namespace DAL.Tests
             Assert.True(classes.Exists(2));
             Assert.Equal(350, classes.GetModelbyCCDj("dje2", "1,2"));
             Assert.Equal(200, classes.GetModelbyCCDj("dje2", ""));
+            Assert.Equal(350, classes.GetModelbyCCDj("dje2", "1,4"));
 
             WelleTra.cyCanCi periods = new WelleTra.cyCanCi(Mac.DBName);
             Assert.Equal(new[] { "C001", "C004" }, periods.GetList().Select(p => p.XH));
