@@ -1099,8 +1099,8 @@ namespace DAL.torvoZa
         /// <summary>
         /// Throttles repeat sends of the same command on one device. The key is device serial plus
         /// comid. On the first call the key is stored and false is returned. Later calls return
-        /// false until more than min minutes have passed since the stored createTime. After that
-        /// they return true and restart the clock. Every caller returns an empty task when this
+        /// true until more than min minutes have passed since the stored createTime. After that
+        /// they return false and restart the clock. Every caller returns an empty task when this
         /// returns true.
         /// </summary>
         public bool HasSend(string comid,int min)
@@ -1123,9 +1123,9 @@ namespace DAL.torvoZa
                     {
                         tmpMacTask.createTime = DateTime.Now;
                         MacTaskLock.taskList[key] = tmpMacTask;
-                        return true;
+                        return false;
                     }
-                    return false;
+                    return true;
                 }
             }
             catch (Exception ex)

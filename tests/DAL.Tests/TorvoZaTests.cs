@@ -144,6 +144,7 @@ namespace DAL.Tests
             string comid = "";
 
             Assert.Matches("^\\{\"timestamp\":\"1\\d{12}\"," + Task(time, "setTime") + "\\}$", r.GetServertime(Sn));
+            Assert.Equal("", Pull().GetServertime(Sn)); // not sent again within two minutes
             Assert.Equal("{" + Task(restart, "restartDevice") + "}", r.GetStartdev(Sn, ref comid));
             Assert.Equal(restart.ToString(), comid);
             Assert.Equal("{\"delete\":false," + Task(reset, "device/reset") + "}", r.DeleteAllData(Sn));
