@@ -58,7 +58,7 @@ namespace DAL.PkModel
                     ef.Status,mp.Chepai ,EF.Shenfenzheng, ef.RuzhiRq,ef.LiZhiRq,
                     ef.FK,isnull(ef.ShoujiHaoma,'')  AS ShoujiHaoma,ef.chepaitype
                     FROM {0}dbo.tb_iocar_cmd mp 
-                    INNER JOIN dbo.tb_iocar_dev mc ON mp.MachineID=mc.ID
+                    INNER JOIN {0}dbo.tb_iocar_dev mc ON mp.MachineID=mc.ID
                     INNER JOIN {0}dbo.AllCategory F ON F.CategoryID=mp.park_id AND F.GroupName='ParkType'
                     left JOIN {0}dbo.EmpInfo ef  ON mp.EmpID=ef.EmpId 
                     WHERE F.deleted=0  and mp.cam_id='{1}'  and mp.OperSing=0
@@ -86,7 +86,7 @@ namespace DAL.PkModel
                         mp.CommandNum,mp.park_id,mp.park_code,mc.cam_id,isnull(F.M3,'') AS token,CONVERT(VARCHAR(16), mp.Start_date,120) AS Start_date,CONVERT(VARCHAR(16), mp.End_date,120) AS End_date,
                         ef.Status,mp.Chepai ,EF.Shenfenzheng, ef.RuzhiRq,ef.LiZhiRq,
                         ef.FK,isnull(ef.ShoujiHaoma,'')  AS ShoujiHaoma,ef.chepaitype,mc.lane_id,H.CategoryCode AS lane_code
-                        FROM dbo.tb_iocar_cmd mp 
+                        FROM {0}dbo.tb_iocar_cmd mp 
                         INNER JOIN {0}dbo.tb_iocar_dev mc ON mp.MachineID=mc.ID
                         INNER JOIN {0}dbo.AllCategory F ON F.CategoryID=mp.park_id AND F.GroupName='ParkType'
                         INNER JOIN {0}dbo.AllCategory H ON H.CategoryID=mc.lane_id AND H.GroupName='ParkLane'
@@ -129,8 +129,10 @@ namespace DAL.PkModel
             }
             else
             {
+                // GetCmd(dbNameStr) keeps a ready "[name].dbo." prefix; the first constructor keeps
+                // the bare database name.
                 strSql1 = string.Format(@"UPDATE  {2}tb_iocar_cmd SET OperSing={0},remark=@remark,OperTime='{1}' WHERE  ID=@ID",
-              newOperSing, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), DBName);
+              newOperSing, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), string.IsNullOrEmpty(DBName) || DBName.EndsWith(".") ? DBName : "[" + DBName + "].dbo.");
             }
             SqlParameter[] parameters = {
                     new SqlParameter("@remark", mge.Replace("'", "")),

@@ -311,5 +311,22 @@ namespace DAL.Tests
             Assert.Equal(1, PkModel.GetCmd.UpdataHasAdd(0, cam.id, cam.DBNameStr));
             Assert.Equal("-100,no,0|-100,no,0", Commands());
         }
+
+        [Fact]
+        public void PkModelQueueReadsAndWritesTheCameraOwnDatabase()
+        {
+            Database.Set("SiteAndAttendance", "3");
+            Database.Load("Park3"); // the enterprise database the camera is listed under in modes 3/4
+            var reg = new ElveDor.tb_iocar_dev("Park3");
+            reg.Add(new Model.ElveDor.get_lane.Data { laneId = "2", laneName = "东门入口", parkingId = "P100" });
+            Model.ElveDor.tb_iocar_dev cam = reg.Add(new Model.ElveDor.get_device.Data { deviceId = "CAM01", parkingId = "P100", laneId = "2" }, 1);
+            cam.DBName = "Park3";
+            int a = Id("insert into [Park3].dbo.tb_iocar_cmd(MachineID,cam_id,park_id,park_code,DoType,CommandNum,Chepai,HasAdd,OperSing) values(@p0,'CAM01',@p1,'P100',0,101,'粤B1',0,0)", cam.id, cam.park_id);
+
+            Assert.Equal($"{a}", new PkQueue(cam, 0).Loaded);
+            Assert.Equal($"{a}@2", new PkQueue(cam, 2).Loaded);
+            Assert.Equal(1, new PkQueue(cam, 0).Updata(1, a.ToString(), "ok"));
+            Assert.Equal("1,ok", Rows("select OperSing,remark from [Park3].dbo.tb_iocar_cmd"));
+        }
     }
 }
