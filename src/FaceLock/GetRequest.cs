@@ -515,8 +515,9 @@ namespace DAL.FaceLock
             }
             else
             {
-                // Other modes qualify the table with the bracketed DBName.
-                sql = string.Format(@"UPDATE  [{4}].dbo.MachineOperComm SET OperSing={0},remark='{1}',OperTime='{2}' WHERE  ID={3}", newOperSing, mge.Replace("'", ""), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), comid, DBName);
+                // Other modes qualify the table with the bracketed DBName; an empty name leaves it
+                // in the current database, as the constructor read it.
+                sql = string.Format(@"UPDATE  {4}dbo.MachineOperComm SET OperSing={0},remark='{1}',OperTime='{2}' WHERE  ID={3}", newOperSing, mge.Replace("'", ""), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), comid, DBName == "" ? "" : "[" + DBName + "].");
             }
             return DbHelperSQL.ExecuteSql(sql);
         }

@@ -906,7 +906,7 @@ namespace DAL.MegVii
             }
             else
             {
-                sql = string.Format("UPDATE  [{4}].dbo.MachineOperComm SET OperSing={0},remark='{1}',OperTime='{2}' WHERE  ID={3}", newOperSing, mge.Replace("'", ""), System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), comid, ("" + DBName).Replace("]", "]]"));
+                sql = string.Format("UPDATE  {4}dbo.MachineOperComm SET OperSing={0},remark='{1}',OperTime='{2}' WHERE  ID={3}", newOperSing, mge.Replace("'", ""), System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), comid, DbPrefix(DBName));
             }
             return DBUtility.DbHelperSQL.ExecuteSql(sql);
         }

@@ -891,9 +891,9 @@ namespace DAL.Yzt
             else
             {
                 // Outside mode 1 the table is qualified with the bracketed DBName; an empty name
-                // gives "[]".
-                str = string.Format("UPDATE  {4}.dbo.MachineOperComm SET OperSing={0},remark='{1}',OperTime='{2}' WHERE  ID={3}",
-                  newOperSing, mge.Replace("'", ""), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), comid, QuoteName(DBName));
+                // leaves it in the current database, as the constructor read it.
+                str = string.Format("UPDATE  {4}dbo.MachineOperComm SET OperSing={0},remark='{1}',OperTime='{2}' WHERE  ID={3}",
+                  newOperSing, mge.Replace("'", ""), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), comid, DBName == "" ? "" : QuoteName(DBName) + ".");
             }
 
             return DBUtility.DbHelperSQL.ExecuteSql(str);

@@ -1171,7 +1171,7 @@ namespace DAL.torvoZa
             }
             else
             {
-                sql = string.Format("UPDATE [{0}].dbo.Machines SET edition='{1}',usercount={2}, ip='{3}' WHERE machine_sn='{4}'", DBName, SqlStr(edition), usercount, SqlStr(ip), SqlStr(Ssn));
+                sql = string.Format("UPDATE {0}dbo.Machines SET edition='{1}',usercount={2}, ip='{3}' WHERE machine_sn='{4}'", DBName == "" ? "" : "[" + DBName + "].", SqlStr(edition), usercount, SqlStr(ip), SqlStr(Ssn));
             }
             int re = DBUtility.DbHelperSQL.ExecuteSql(sql);
             return re;
@@ -1199,7 +1199,7 @@ namespace DAL.torvoZa
             }
             else
             {
-                sql = string.Format("UPDATE  [{4}].dbo.MachineOperComm SET OperSing={0},remark='{1}',OperTime='{2}' WHERE  ID={3}", newOperSing, mge.Replace("'", ""), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), comNo, DBName);
+                sql = string.Format("UPDATE  {4}dbo.MachineOperComm SET OperSing={0},remark='{1}',OperTime='{2}' WHERE  ID={3}", newOperSing, mge.Replace("'", ""), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), comNo, DBName == "" ? "" : "[" + DBName + "].");
             }
             int re = DBUtility.DbHelperSQL.ExecuteSql(sql);
             string key = Ssn + "_" + comid;
@@ -1235,7 +1235,7 @@ namespace DAL.torvoZa
             }
             else
             {
-                sql = string.Format("UPDATE  [{4}].dbo.MachineOperComm SET OperSing={0},remark='{1}',OperTime='{2}' WHERE   ID in({3}) ", newOperSing, mge.Replace("'", ""), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), idList, DBName);
+                sql = string.Format("UPDATE  {4}dbo.MachineOperComm SET OperSing={0},remark='{1}',OperTime='{2}' WHERE   ID in({3}) ", newOperSing, mge.Replace("'", ""), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), idList, DBName == "" ? "" : "[" + DBName + "].");
             }
             DBUtility.LogManage.WriteLog11("sql",sql);
             int re = DBUtility.DbHelperSQL.ExecuteSql(sql);
@@ -1287,16 +1287,16 @@ namespace DAL.torvoZa
                     {
                         if (i == 0&& index == 0)
                         {
-                            sql = string.Format("DELETE [{1}].dbo.MachineEmp WHERE machine_sn='{0}'  AND ISNULL(comid,0) !={2}",SqlStr(Ssn),DBName, cmdNo);
+                            sql = string.Format("DELETE {1}dbo.MachineEmp WHERE machine_sn='{0}'  AND ISNULL(comid,0) !={2}",SqlStr(Ssn),DBName == "" ? "" : "[" + DBName + "].", cmdNo);
                             DBUtility.DbHelperSQL.ExecuteSql(sql);
                         }
                         // Outside mode "1", a Kaoqinhao already stored for this serial is not
                         // inserted a second time.
                         sql = string.Format(@"
-                                    IF NOT EXISTS(SELECT 8 FROM [{6}].dbo.MachineEmp WHERE Kaoqinhao ='{1}' AND machine_sn='{0}')
+                                    IF NOT EXISTS(SELECT 8 FROM {6}dbo.MachineEmp WHERE Kaoqinhao ='{1}' AND machine_sn='{0}')
                                     begin
-                                    INSERT INTO [{6}].dbo.MachineEmp(machine_sn,Kaoqinhao,MacEmpName,AddTime,IC,IdCard,hasface,comid,face_template) VALUES('{0}','{1}','{2}','{3}','{4}','{5}','{7}',{8},'{9}')
-                                    end ", SqlStr(Ssn), SqlStr(Kaoqinhao), "", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), SqlStr(IC), SqlStr(IdCard),DBName,hasface, cmdNo,"");
+                                    INSERT INTO {6}dbo.MachineEmp(machine_sn,Kaoqinhao,MacEmpName,AddTime,IC,IdCard,hasface,comid,face_template) VALUES('{0}','{1}','{2}','{3}','{4}','{5}','{7}',{8},'{9}')
+                                    end ", SqlStr(Ssn), SqlStr(Kaoqinhao), "", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), SqlStr(IC), SqlStr(IdCard),DBName == "" ? "" : "[" + DBName + "].",hasface, cmdNo,"");
                     }
                     DBUtility.DbHelperSQL.ExecuteSql(sql);
                 }

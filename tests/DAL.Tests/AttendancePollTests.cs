@@ -229,10 +229,13 @@ namespace DAL.Tests
             Assert.Equal(new object[] { "SN001", new DateTime(2024, 5, 15, 10, 0, 0), "b/1.jpg", (object)dept ?? DBNull.Value }, hit.ItemArray);
         }
 
-        [Fact]
-        public void FaceLockGetsPhotoAddressesDeletesAndDoorCommands()
+        [Theory]
+        [InlineData("HRServer")]
+        [InlineData("")] // "" is the name the cache gives when the connection string names no database
+        public void FaceLockGetsPhotoAddressesDeletesAndDoorCommands(string db)
         {
             Model.LTPCache device = Device("FL001");
+            device.DBName = db;
             Emp(1, 1, "1", 0, url: "/Resources/1.jpg");
             Emp(2, 1, "2", 0);
             Emp(3, 0, "3", 0, url: "/Resources/3.jpg");

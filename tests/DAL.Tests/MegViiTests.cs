@@ -202,10 +202,12 @@ namespace DAL.Tests
             Assert.Equal(10, task.limit);
         }
 
-        [Fact]
-        public void WritesCommandStatus()
+        [Theory]
+        [InlineData("HRServer")]
+        [InlineData("")] // "" is the name the cache gives when the connection string names no database
+        public void WritesCommandStatus(string db)
         {
-            Face.Setup("2");
+            Face.Setup("2").DBName = db;
             int id = Face.Cmd(105);
             MegVii.GetRequest r = new MegVii.GetRequest(cache.GetCache(Face.Sn), true);
 

@@ -205,6 +205,19 @@ namespace DAL.Tests
             Assert.Empty(AttendanceLock.taskList[Sn]);
         }
 
+        [Fact]
+        public void WritesInTheCurrentDatabaseWhenNoneIsNamed()
+        {
+            Face.Setup("2");
+            int id = Face.Cmd(100);
+            torvoZa.GetRequest reply = new torvoZa.GetRequest("", Sn); // "" is the name the cache gives when the connection string names no database
+
+            Assert.Equal(1, reply.UpdateSuccess(id.ToString()));
+            Assert.Equal(1, reply.UpdateIn(-1, id.ToString(), "closed"));
+            Assert.Equal(1, reply.UpdateMacVer("V1.2", 30, "127.0.0.1", 0));
+            Assert.Equal("-1 closed", Face.Status(id));
+        }
+
         [Theory]
         [InlineData("1", 12, 1)]
         [InlineData("1", 13, 0)]

@@ -61,10 +61,12 @@ namespace DAL.Tests
             Assert.Equal("", new Yzt.GetRequest(cache.GetCache(Face.Sn), true).GetOpenDoor(Face.Sn));
         }
 
-        [Fact]
-        public void EnrolsPersonInOneStep()
+        [Theory]
+        [InlineData("HRServer")]
+        [InlineData("")] // "" is the name the cache gives when the connection string names no database
+        public void EnrolsPersonInOneStep(string db)
         {
-            Face.Setup("2");
+            Face.Setup("2").DBName = db;
             Face.Person(1, "1001");
             int id = Face.Cmd(105);
 
