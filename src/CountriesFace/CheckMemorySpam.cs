@@ -129,6 +129,7 @@ namespace DAL.CountriesFace
                     sql = "update Device set AccessTime=GETDATE() where DeviceNumber=@DeviceNumber and DeleteState=1 ";
                     DBUtility.DbHelperSQL.ExecuteSql(sql, new SqlParameter("@DeviceNumber", (object)info.device.DeviceNumber ?? DBNull.Value));
                     info.update = false;
+                    info.dte = DateTime.Now;
                 }
 
             }

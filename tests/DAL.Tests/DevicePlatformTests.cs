@@ -98,7 +98,7 @@ namespace DAL.Tests
 
             Assert.True((DateTime.Now - (DateTime)first).TotalMinutes < 1);
             Assert.Equal(DBNull.Value, second);
-            // MacTime minutes after the first call a call marks the device due again; the write clears the mark.
+            // MacTime minutes after the last write a call marks the device due again; the write clears the mark.
             CountriesFace.CheckMemorySpam.dicMac["D001"].dte = DateTime.Now.AddMinutes(-6);
             spam.AddMacTime(device);
             spam.UpdateConTime();
