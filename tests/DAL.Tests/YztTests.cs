@@ -78,11 +78,13 @@ namespace DAL.Tests
 
         [Theory]
         [InlineData("1", "12345678", 1, false, "\"ICCardID\":\"12345678\",\"Password\":\"\",\"Authority\":1,\"PersonPicture\":\"CQgH\"")]
+        [InlineData("3", "12345678", 1, false, "\"ICCardID\":\"12345678\",\"Password\":\"\",\"Authority\":1,\"PersonPicture\":\"CQgH\"")]
         [InlineData("2", "110101199001011234", 1, false, "\"ICCardID\":\"\"")]
         [InlineData("2", "FK0001", 0, true, "\"ICCardID\":\"\"")]
         [InlineData("2", "12345678", 2, false, "-100 人员已删除或离职")]
         public void ChecksPersonAndCard(string mode, string card, int status, bool fk, string expected)
         {
+            Database.Exec("insert into Enterprise(Code,DBName) values('E1','HRServer')");
             Face.Setup(mode);
             Face.Person(1, "1001", card, null, true, status, fk);
             int id = Face.Cmd(105);
