@@ -86,12 +86,14 @@ namespace DAL.torvoZa
             }
         }
         /// <summary>
-        /// Builds no command list. Every Get method then finds no rows, and Ssn stays empty.
+        /// Builds no command list. Every Get method then finds no rows; Ssn is the terminal's
+        /// serial, as in the other constructors.
         /// </summary>
         public GetRequest(LTPCache _LTPCacheInfo, bool bol)
         {
             LTPCacheInfo = _LTPCacheInfo;
             DBName = _LTPCacheInfo.DBName;
+            Ssn = _LTPCacheInfo.machine_sn;
             dtCommand = new DataTable();
         }
         /// <summary>
@@ -412,6 +414,8 @@ namespace DAL.torvoZa
                                 else if (curType == "2")
                                 {
                                     tmpMacEmp.stepObj1.person.faceAndCardPermission = 2;
+                                    tmpMacEmp.stepObj1.person.facePermission = 1;
+                                    tmpMacEmp.stepObj1.person.idCardPermission = 1;
                                     if (string.IsNullOrEmpty(IC) || string.IsNullOrEmpty(facePhoto))
                                     {
                                         Update(-100, myCommanID, "验证方式为人脸卡号，无卡号或人脸"); continue;

@@ -100,6 +100,7 @@ namespace DAL.Tests
         [InlineData("2", "12345678", "0", true, 1, false, "\"facePermission\":2,\"idCardPermission\":1,")]
         [InlineData("2", "12345678", "5", false, 1, false, "\"facePermission\":1,\"idCardPermission\":2,")]
         [InlineData("2", "12345678", "2", true, 1, false, "\"facePermission\":1,\"idCardPermission\":1,\"faceAndCardPermission\":2,\"iDPermission\":1,\"passwordPermission\":1,\"fingerPermission\":1,")]
+        [InlineData("1", "12345678", "2", true, 1, false, "\"facePermission\":1,\"idCardPermission\":1,\"faceAndCardPermission\":2,")]
         [InlineData("1", "110101199001011234", "3", true, 1, false, "\"idcardNum\":\"\",\"iDNumber\":\"110101199001011234\",\"phone\":\"13800000000\",\"facePermission\":2,\"idCardPermission\":2,"
             + "\"faceAndCardPermission\":1,\"iDPermission\":1,\"passwordPermission\":1,\"fingerPermission\":0,\"tag\":null}")]
         public void ChecksPersonBeforeRegistering(string mode, string card, string yzfs, bool face, int status, bool fk, string expected)
@@ -227,6 +228,7 @@ namespace DAL.Tests
             Face.Setup(mode);
 
             Assert.Equal(changed, Reply().UpdateMacVer("V1.2", 30, "127.0.0.1", area));
+            Assert.Equal(changed, new torvoZa.GetRequest(cache.GetCache(Sn), true).UpdateMacVer("V1.2", 30, "127.0.0.1", area));
 
             var row = Database.Query("select edition,usercount,ip from Machines where ID=3").Rows[0];
             Assert.Equal(changed == 1 ? "V1.2 30 127.0.0.1" : "  ", string.Join(" ", row.ItemArray));
