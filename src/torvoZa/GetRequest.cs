@@ -86,12 +86,14 @@ namespace DAL.torvoZa
             }
         }
         /// <summary>
-        /// Builds no command list. Every Get method then finds no rows, and Ssn stays empty.
+        /// Builds no command list. Every Get method then finds no rows; Ssn is the terminal's
+        /// serial, as in the other constructors.
         /// </summary>
         public GetRequest(LTPCache _LTPCacheInfo, bool bol)
         {
             LTPCacheInfo = _LTPCacheInfo;
             DBName = _LTPCacheInfo.DBName;
+            Ssn = _LTPCacheInfo.machine_sn;
             dtCommand = new DataTable();
         }
         /// <summary>
@@ -412,6 +414,8 @@ namespace DAL.torvoZa
                                 else if (curType == "2")
                                 {
                                     tmpMacEmp.stepObj1.person.faceAndCardPermission = 2;
+                                    tmpMacEmp.stepObj1.person.facePermission = 1;
+                                    tmpMacEmp.stepObj1.person.idCardPermission = 1;
                                     if (string.IsNullOrEmpty(IC) || string.IsNullOrEmpty(facePhoto))
                                     {
                                         Update(-100, myCommanID, "验证方式为人脸卡号，无卡号或人脸"); continue;
@@ -1099,8 +1103,8 @@ namespace DAL.torvoZa
         /// <summary>
         /// Throttles repeat sends of the same command on one device. The key is device serial plus
         /// comid. On the first call the key is stored and false is returned. Later calls return
-        /// false until more than min minutes have passed since the stored createTime. After that
-        /// they return true and restart the clock. Every caller returns an empty task when this
+        /// true until more than min minutes have passed since the stored createTime. After that
+        /// they return false and restart the clock. Every caller returns an empty task when this
         /// returns true.
         /// </summary>
         public bool HasSend(string comid,int min)
@@ -1123,9 +1127,9 @@ namespace DAL.torvoZa
                     {
                         tmpMacTask.createTime = DateTime.Now;
                         MacTaskLock.taskList[key] = tmpMacTask;
-                        return true;
+                        return false;
                     }
-                    return false;
+                    return true;
                 }
             }
             catch (Exception ex)
@@ -1171,7 +1175,7 @@ namespace DAL.torvoZa
             }
             else
             {
-                sql = string.Format("UPDATE [{0}].dbo.Machines SET edition='{1}',usercount={2}, ip='{3}' WHERE machine_sn='{4}'", DBName, SqlStr(edition), usercount, SqlStr(ip), SqlStr(Ssn));
+                sql = string.Format("UPDATE {0}dbo.Machines SET edition='{1}',usercount={2}, ip='{3}' WHERE machine_sn='{4}'", DBName == "" ? "" : "[" + DBName + "].", SqlStr(edition), usercount, SqlStr(ip), SqlStr(Ssn));
             }
             int re = DBUtility.DbHelperSQL.ExecuteSql(sql);
             return re;
@@ -1199,7 +1203,7 @@ namespace DAL.torvoZa
             }
             else
             {
-                sql = string.Format("UPDATE  [{4}].dbo.MachineOperComm SET OperSing={0},remark='{1}',OperTime='{2}' WHERE  ID={3}", newOperSing, mge.Replace("'", ""), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), comNo, DBName);
+                sql = string.Format("UPDATE  {4}dbo.MachineOperComm SET OperSing={0},remark='{1}',OperTime='{2}' WHERE  ID={3}", newOperSing, mge.Replace("'", ""), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), comNo, DBName == "" ? "" : "[" + DBName + "].");
             }
             int re = DBUtility.DbHelperSQL.ExecuteSql(sql);
             string key = Ssn + "_" + comid;
@@ -1235,7 +1239,7 @@ namespace DAL.torvoZa
             }
             else
             {
-                sql = string.Format("UPDATE  [{4}].dbo.MachineOperComm SET OperSing={0},remark='{1}',OperTime='{2}' WHERE   ID in({3}) ", newOperSing, mge.Replace("'", ""), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), idList, DBName);
+                sql = string.Format("UPDATE  {4}dbo.MachineOperComm SET OperSing={0},remark='{1}',OperTime='{2}' WHERE   ID in({3}) ", newOperSing, mge.Replace("'", ""), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), idList, DBName == "" ? "" : "[" + DBName + "].");
             }
             DBUtility.LogManage.WriteLog11("sql",sql);
             int re = DBUtility.DbHelperSQL.ExecuteSql(sql);
@@ -1287,16 +1291,16 @@ namespace DAL.torvoZa
                     {
                         if (i == 0&& index == 0)
                         {
-                            sql = string.Format("DELETE [{1}].dbo.MachineEmp WHERE machine_sn='{0}'  AND ISNULL(comid,0) !={2}",SqlStr(Ssn),DBName, cmdNo);
+                            sql = string.Format("DELETE {1}dbo.MachineEmp WHERE machine_sn='{0}'  AND ISNULL(comid,0) !={2}",SqlStr(Ssn),DBName == "" ? "" : "[" + DBName + "].", cmdNo);
                             DBUtility.DbHelperSQL.ExecuteSql(sql);
                         }
                         // Outside mode "1", a Kaoqinhao already stored for this serial is not
                         // inserted a second time.
                         sql = string.Format(@"
-                                    IF NOT EXISTS(SELECT 8 FROM [{6}].dbo.MachineEmp WHERE Kaoqinhao ='{1}' AND machine_sn='{0}')
+                                    IF NOT EXISTS(SELECT 8 FROM {6}dbo.MachineEmp WHERE Kaoqinhao ='{1}' AND machine_sn='{0}')
                                     begin
-                                    INSERT INTO [{6}].dbo.MachineEmp(machine_sn,Kaoqinhao,MacEmpName,AddTime,IC,IdCard,hasface,comid,face_template) VALUES('{0}','{1}','{2}','{3}','{4}','{5}','{7}',{8},'{9}')
-                                    end ", SqlStr(Ssn), SqlStr(Kaoqinhao), "", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), SqlStr(IC), SqlStr(IdCard),DBName,hasface, cmdNo,"");
+                                    INSERT INTO {6}dbo.MachineEmp(machine_sn,Kaoqinhao,MacEmpName,AddTime,IC,IdCard,hasface,comid,face_template) VALUES('{0}','{1}','{2}','{3}','{4}','{5}','{7}',{8},'{9}')
+                                    end ", SqlStr(Ssn), SqlStr(Kaoqinhao), "", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), SqlStr(IC), SqlStr(IdCard),DBName == "" ? "" : "[" + DBName + "].",hasface, cmdNo,"");
                     }
                     DBUtility.DbHelperSQL.ExecuteSql(sql);
                 }

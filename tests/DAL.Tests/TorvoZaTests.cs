@@ -100,6 +100,7 @@ namespace DAL.Tests
         [InlineData("2", "12345678", "0", true, 1, false, "\"facePermission\":2,\"idCardPermission\":1,")]
         [InlineData("2", "12345678", "5", false, 1, false, "\"facePermission\":1,\"idCardPermission\":2,")]
         [InlineData("2", "12345678", "2", true, 1, false, "\"facePermission\":1,\"idCardPermission\":1,\"faceAndCardPermission\":2,\"iDPermission\":1,\"passwordPermission\":1,\"fingerPermission\":1,")]
+        [InlineData("1", "12345678", "2", true, 1, false, "\"facePermission\":1,\"idCardPermission\":1,\"faceAndCardPermission\":2,")]
         [InlineData("1", "110101199001011234", "3", true, 1, false, "\"idcardNum\":\"\",\"iDNumber\":\"110101199001011234\",\"phone\":\"13800000000\",\"facePermission\":2,\"idCardPermission\":2,"
             + "\"faceAndCardPermission\":1,\"iDPermission\":1,\"passwordPermission\":1,\"fingerPermission\":0,\"tag\":null}")]
         public void ChecksPersonBeforeRegistering(string mode, string card, string yzfs, bool face, int status, bool fk, string expected)
@@ -144,6 +145,7 @@ namespace DAL.Tests
             string comid = "";
 
             Assert.Matches("^\\{\"timestamp\":\"1\\d{12}\"," + Task(time, "setTime") + "\\}$", r.GetServertime(Sn));
+            Assert.Equal("", Pull().GetServertime(Sn)); // not sent again within two minutes
             Assert.Equal("{" + Task(restart, "restartDevice") + "}", r.GetStartdev(Sn, ref comid));
             Assert.Equal(restart.ToString(), comid);
             Assert.Equal("{\"delete\":false," + Task(reset, "device/reset") + "}", r.DeleteAllData(Sn));
@@ -204,6 +206,19 @@ namespace DAL.Tests
             Assert.Empty(AttendanceLock.taskList[Sn]);
         }
 
+        [Fact]
+        public void WritesInTheCurrentDatabaseWhenNoneIsNamed()
+        {
+            Face.Setup("2");
+            int id = Face.Cmd(100);
+            torvoZa.GetRequest reply = new torvoZa.GetRequest("", Sn); // "" is the name the cache gives when the connection string names no database
+
+            Assert.Equal(1, reply.UpdateSuccess(id.ToString()));
+            Assert.Equal(1, reply.UpdateIn(-1, id.ToString(), "closed"));
+            Assert.Equal(1, reply.UpdateMacVer("V1.2", 30, "127.0.0.1", 0));
+            Assert.Equal("-1 closed", Face.Status(id));
+        }
+
         [Theory]
         [InlineData("1", 12, 1)]
         [InlineData("1", 13, 0)]
@@ -213,6 +228,7 @@ namespace DAL.Tests
             Face.Setup(mode);
 
             Assert.Equal(changed, Reply().UpdateMacVer("V1.2", 30, "127.0.0.1", area));
+            Assert.Equal(changed, new torvoZa.GetRequest(cache.GetCache(Sn), true).UpdateMacVer("V1.2", 30, "127.0.0.1", area));
 
             var row = Database.Query("select edition,usercount,ip from Machines where ID=3").Rows[0];
             Assert.Equal(changed == 1 ? "V1.2 30 127.0.0.1" : "  ", string.Join(" ", row.ItemArray));
