@@ -510,8 +510,8 @@ namespace DAL.FaceLock
             string sql = "";
             if (SiteAndAttendance.Equals("1"))
             {
-                // Mode 1 updates the table in the connection's default database.
-                sql = string.Format(@"UPDATE  dbo.MachineOperComm SET OperSing={0},remark='{1}',OperTime='{2}' WHERE  ID={3}", newOperSing, mge.Replace("'",""), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), comid);
+                // Mode 1 updates the table in the database the constructor read it from.
+                sql = string.Format(@"UPDATE  {4}dbo.MachineOperComm SET OperSing={0},remark='{1}',OperTime='{2}' WHERE  ID={3}", newOperSing, mge.Replace("'",""), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), comid, DBName == "" ? "" : "[" + DBName + "].");
             }
             else
             {

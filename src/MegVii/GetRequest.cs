@@ -902,7 +902,7 @@ namespace DAL.MegVii
             string sql = "";
             if (SiteAndAttendance.Equals("1"))
             {
-                sql = string.Format("UPDATE  dbo.MachineOperComm SET OperSing={0},remark='{1}',OperTime='{2}' WHERE  ID={3}", newOperSing, mge.Replace("'", ""), System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), comid);
+                sql = string.Format("UPDATE  {4}dbo.MachineOperComm SET OperSing={0},remark='{1}',OperTime='{2}' WHERE  ID={3}", newOperSing, mge.Replace("'", ""), System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), comid, DbPrefix(DBName));
             }
             else
             {
