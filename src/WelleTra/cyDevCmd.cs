@@ -240,7 +240,7 @@ namespace DAL.WelleTra
                             pCommandReturn.weixin.wx_stop = "1";
                             pCommandReturn.weixin.wx_mode = "1";
                             pCommandReturn.weixin.wx_key = "";
-                            pCommandReturn.weixin.wx_appid = ""; ;
+                            pCommandReturn.weixin.wx_appid = "";
                             pCommandReturn.weixin.wx_mch_id = "";
                             pCommandReturn.weixin.wx_sub_mch_id = "";
                             pCommandReturn.weixin.param_id = "999";
@@ -272,7 +272,7 @@ namespace DAL.WelleTra
 
                     pCommandReturn.dev_set.Add(new devPara("title", model.title, "000000"));
                     pCommandReturn.dev_set.Add(new devPara("customer", "yzt", "000000"));
-                    pCommandReturn.dev_set.Add(new devPara("admin_pwd", model.admin_pwd.ToString(), "000000"));
+                    pCommandReturn.dev_set.Add(new devPara("admin_pwd", model.admin_pwd, "000000"));
                     pCommandReturn.dev_set.Add(new devPara("consume_type", model.consume_type.ToString(), "000000"));
                     pCommandReturn.dev_set.Add(new devPara("fix_money", (model.fix_money * 100).ToString(), "000000"));
                     pCommandReturn.dev_set.Add(new devPara("groups", GetGroups(model.groups), "000000"));
@@ -296,7 +296,7 @@ namespace DAL.WelleTra
                     }
                     else
                     {
-                        pCommandReturn.dev_set.Add(new devPara("admin_id", model.admin_id.ToString(), "000000"));
+                        pCommandReturn.dev_set.Add(new devPara("admin_id", model.admin_id, "000000"));
                     }
 
                     if (string.IsNullOrEmpty(model.admin_card))
@@ -305,7 +305,7 @@ namespace DAL.WelleTra
                     }
                     else
                     {
-                        pCommandReturn.dev_set.Add(new devPara("admin_card", model.admin_card.ToString(), "000000"));
+                        pCommandReturn.dev_set.Add(new devPara("admin_card", model.admin_card, "000000"));
                     }
 
                     pCommandReturn.dev_set.Add(new devPara(2, "off_line_consum_enable", "", model.off_line_consum_enable, "000000"));
@@ -316,7 +316,7 @@ namespace DAL.WelleTra
                     pCommandReturn.dev_set.Add(new devPara(2, "zfb_enable", "", model.zfb_enable, "000000"));
                     pCommandReturn.dev_set.Add(new devPara(3, "enable_consume_password", "", false, model.enable_consume_password, "000000"));
                     pCommandReturn.dev_set.Add(new devPara(2, "restart_type", "", model.restart_type, "000000"));
-                    pCommandReturn.dev_set.Add(new devPara("restart_time", model.restart_time.ToString(), "000000"));
+                    pCommandReturn.dev_set.Add(new devPara("restart_time", model.restart_time, "000000"));
                     pCommandReturn.dev_set.Add(new devPara(3, "realtime_to_offline_out_time", "", false, model.realtime_to_offline_out_time, "000000"));
                     pCommandReturn.dev_set.Add(new devPara(3, "consume_communication_out_time", "", false, model.consume_communication_out_time, "000000"));
                     pCommandReturn.dev_set.Add(new devPara(3, "repeat_face_time", "", false, model.repeat_face_time, "000000"));
@@ -502,7 +502,7 @@ namespace DAL.WelleTra
                             pCommandReturn.weixin.wx_stop = "1";
                             pCommandReturn.weixin.wx_mode = "1";
                             pCommandReturn.weixin.wx_key = "";
-                            pCommandReturn.weixin.wx_appid = ""; ;
+                            pCommandReturn.weixin.wx_appid = "";
                             pCommandReturn.weixin.wx_mch_id = "";
                             pCommandReturn.weixin.wx_sub_mch_id = "";
                             pCommandReturn.weixin.param_id = "999";
@@ -534,7 +534,7 @@ namespace DAL.WelleTra
 
                     pCommandReturn.dev_set.Add(new devPara("title", model.title, "000000"));
                     pCommandReturn.dev_set.Add(new devPara("customer", "yzt", "000000"));
-                    pCommandReturn.dev_set.Add(new devPara("admin_pwd", model.admin_pwd.ToString(), "000000"));
+                    pCommandReturn.dev_set.Add(new devPara("admin_pwd", model.admin_pwd, "000000"));
                     pCommandReturn.dev_set.Add(new devPara("consume_type", model.consume_type.ToString(), "000000"));
                     pCommandReturn.dev_set.Add(new devPara("fix_money", (model.fix_money * 100).ToString(), "000000"));
                     pCommandReturn.dev_set.Add(new devPara("groups", GetGroups(model.groups), "000000"));
@@ -558,7 +558,7 @@ namespace DAL.WelleTra
                     }
                     else
                     {
-                        pCommandReturn.dev_set.Add(new devPara("admin_id", model.admin_id.ToString(), "000000"));
+                        pCommandReturn.dev_set.Add(new devPara("admin_id", model.admin_id, "000000"));
                     }
 
                     if (string.IsNullOrEmpty(model.admin_card))
@@ -567,7 +567,7 @@ namespace DAL.WelleTra
                     }
                     else
                     {
-                        pCommandReturn.dev_set.Add(new devPara("admin_card", model.admin_card.ToString(), "000000"));
+                        pCommandReturn.dev_set.Add(new devPara("admin_card", model.admin_card, "000000"));
                     }
 
                     pCommandReturn.dev_set.Add(new devPara(2, "off_line_consum_enable", "", model.off_line_consum_enable, "000000"));
@@ -578,7 +578,7 @@ namespace DAL.WelleTra
                     pCommandReturn.dev_set.Add(new devPara(2, "zfb_enable", "", model.zfb_enable, "000000"));
                     pCommandReturn.dev_set.Add(new devPara(3, "enable_consume_password", "", false, model.enable_consume_password, "000000"));
                     pCommandReturn.dev_set.Add(new devPara(2, "restart_type", "", model.restart_type, "000000"));
-                    pCommandReturn.dev_set.Add(new devPara("restart_time", model.restart_time.ToString(), "000000"));
+                    pCommandReturn.dev_set.Add(new devPara("restart_time", model.restart_time, "000000"));
                     pCommandReturn.dev_set.Add(new devPara(3, "realtime_to_offline_out_time", "", false, model.realtime_to_offline_out_time, "000000"));
                     pCommandReturn.dev_set.Add(new devPara(3, "consume_communication_out_time", "", false, model.consume_communication_out_time, "000000"));
                     pCommandReturn.dev_set.Add(new devPara(3, "repeat_face_time", "", false, model.repeat_face_time, "000000"));
@@ -692,8 +692,7 @@ namespace DAL.WelleTra
             }
 
             string s = string.Join("", list.ToArray());
-            int data2 = Convert.ToInt32(s.ToString(), 2);
-            return data2.ToString();
+            return Convert.ToInt32(s, 2).ToString();
         }
 
         /// <summary>
@@ -908,7 +907,7 @@ namespace DAL.WelleTra
                 if ((SiteAndAttendance == "3" || SiteAndAttendance == "4"))
                 {
                     DBName_code = cache.getDBName_Code(SiteAndAttendance, DBName);
-                    string Path = string.Format(DBUtility.Util.BSPath + "\\Resources\\RsEmpPhoto\\" + DBName_code.ToString());
+                    string Path = string.Format(DBUtility.Util.BSPath + "\\Resources\\RsEmpPhoto\\" + DBName_code);
                     if (!System.IO.Directory.Exists(Path))
                     {
                         System.IO.Directory.CreateDirectory(Path); //不存在则创建
