@@ -68,9 +68,9 @@ namespace DAL.WelleTra
             // because both parts are zero-padded. A value that cannot be parsed throws
             // FormatException.
             string dq = System.DateTime.Parse(time).ToString("HH:mm");
-            List<Model.WelleTra.cyCanCi> mt = GetModelCache60();
-            if (mt == null) return null;
-            foreach (Model.WelleTra.cyCanCi s in mt)
+            List<Model.WelleTra.cyCanCi> list = GetModelCache60();
+            if (list == null) return null;
+            foreach (Model.WelleTra.cyCanCi s in list)
             {
                 // When the start is later than the end, the period crosses midnight. For example,
                 // 22:00-02:00 matches 23:30 through the first test and 01:15 through the second.
@@ -193,7 +193,7 @@ namespace DAL.WelleTra
         {
             // Despite the method name, entries last 5 minutes, with no sliding expiry.
             string CacheKey = string.Format("cyCanCi_{0}", ThisDBName);
-            List<Model.WelleTra.cyCanCi> cab = null;
+            List<Model.WelleTra.cyCanCi> list = null;
             try
             {
                 object objModel = LTP.Common.DataCache.GetCache(CacheKey);
@@ -202,19 +202,19 @@ namespace DAL.WelleTra
                     // A null list, for example when there are no periods, is stored as well. A
                     // null cached value reads back as a miss, so the database is queried again on
                     // every call.
-                    cab = GetList("", " XH ");
-                    LTP.Common.DataCache.SetCache(CacheKey, cab, DateTime.Now.AddMinutes(5), TimeSpan.Zero);
+                    list = GetList("", " XH ");
+                    LTP.Common.DataCache.SetCache(CacheKey, list, DateTime.Now.AddMinutes(5), TimeSpan.Zero);
 
                 }
                 else
                 {
-                    cab = (List<Model.WelleTra.cyCanCi>)objModel;
+                    list = (List<Model.WelleTra.cyCanCi>)objModel;
                 }
             }
             catch (Exception)
             {
             }
-            return cab;
+            return list;
         }
     }
 }

@@ -220,8 +220,8 @@ namespace DAL.WelleTra
                     #region 微信支付宝参数
                     if (LTPCacheInfo.smCyFaceFeeRule.wx_enable || LTPCacheInfo.smCyFaceFeeRule.zfb_enable)
                     {
-                        SysParam xsg = new SysParam(LTPCacheInfo.DBName);
-                        Dictionary<string, string> plist = xsg.GetParaDictionary(22);
+                        SysParam sysParam = new SysParam(LTPCacheInfo.DBName);
+                        Dictionary<string, string> plist = sysParam.GetParaDictionary(22);
 
                         pCommandReturn.weixin = new weixinPara();
                         if (LTPCacheInfo.smCyFaceFeeRule.wx_enable && plist.Count > 0)
@@ -482,8 +482,8 @@ namespace DAL.WelleTra
                     #region 微信支付宝参数
                     if (LTPCacheInfo.smCyFaceFeeRule.wx_enable || LTPCacheInfo.smCyFaceFeeRule.zfb_enable)
                     {
-                        SysParam xsg = new SysParam(LTPCacheInfo.DBName);
-                        Dictionary<string, string> plist = xsg.GetParaDictionary(22);
+                        SysParam sysParam = new SysParam(LTPCacheInfo.DBName);
+                        Dictionary<string, string> plist = sysParam.GetParaDictionary(22);
 
                         pCommandReturn.weixin = new weixinPara();
                         if (LTPCacheInfo.smCyFaceFeeRule.wx_enable && plist.Count > 0)
