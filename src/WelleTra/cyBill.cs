@@ -36,14 +36,14 @@ namespace DAL.WelleTra
         {
             // Sums types 11 and 12 over the last 31 days for one meal period and make-up date. SUM
             // over no rows returns NULL, which arrives as DBNull and not as null.
-            var sb = string.Format(@"SELECT SUM(je) AS je FROM {0}cyBill1Days 
+            var sql = string.Format(@"SELECT SUM(je) AS je FROM {0}cyBill1Days 
  WHERE empid=@empid AND rq>=GETDATE()-31 
  AND  type BETWEEN 11 and 12 AND cc=@cc AND  bcjcRq=@bcjcRq ", ThisDBName);
             SqlParameter[] parameters ={
 			new SqlParameter("@empid", SqlDbType.Int){ Value = empid},
             new SqlParameter("@cc",SqlDbType.VarChar,20){ Value=cc},
              new SqlParameter("@bcjcRq",SqlDbType.VarChar,10){ Value=bcjcRq}};
-            object a = DbHelperSQL.GetSingle(sb.ToString(), parameters);
+            object a = DbHelperSQL.GetSingle(sql, parameters);
             // Only a null result is treated as zero. A DBNull from an empty SUM reaches
             // Convert.ToDecimal, which throws InvalidCastException.
             if (a == null) return 0;
@@ -58,13 +58,13 @@ namespace DAL.WelleTra
         {
             // Counts only make-up records with bbjl=1; the period goes in as ccid and the date as
             // bcrq.
-            var sb = string.Format(@"SELECT count(1)  FROM {0}cybcjl WHERE empid=@empid AND bbjl=1 AND ccid=@ccid AND  bcrq=@bcrq ", ThisDBName);
+            var sql = string.Format(@"SELECT count(1)  FROM {0}cybcjl WHERE empid=@empid AND bbjl=1 AND ccid=@ccid AND  bcrq=@bcrq ", ThisDBName);
             SqlParameter[] parameters ={
 			                                   new SqlParameter("@empid", SqlDbType.Int){ Value = empid},
                                                new SqlParameter("@ccid", SqlDbType.VarChar,20){ Value = cc},
                                                new SqlParameter("@bcrq", SqlDbType.VarChar,10){ Value =bcjcRq}
 	                                       };
-            return DbHelperSQL.Exists(sb.ToString(), parameters);
+            return DbHelperSQL.Exists(sql, parameters);
         }
         /// <summary>
         ///  是否已经记录
@@ -77,13 +77,13 @@ namespace DAL.WelleTra
         {
             // Type 6 is the charge type that GetSum also counts as device and daily takings. This
             // returns how many such rows exist, not just whether one exists.
-            var sb = string.Format(@"SELECT count(*)  FROM {0}cyBill1Days WHERE empid=@empid AND type=6 AND cc=@cc AND  bcjcRq=@bcjcRq ", ThisDBName);
+            var sql = string.Format(@"SELECT count(*)  FROM {0}cyBill1Days WHERE empid=@empid AND type=6 AND cc=@cc AND  bcjcRq=@bcjcRq ", ThisDBName);
             SqlParameter[] parameters ={
 			                                   new SqlParameter("@empid", SqlDbType.Int){ Value = empid},
                                                new SqlParameter("@cc", SqlDbType.VarChar,20){ Value = cc},
                                                new SqlParameter("@bcjcRq", SqlDbType.VarChar,10){ Value =bcjcRq}
 	                                       };
-            object a = DbHelperSQL.GetSingle(sb.ToString(), parameters);
+            object a = DbHelperSQL.GetSingle(sql, parameters);
             if (a == null) return 0;
             else return Convert.ToInt32(a);
         }
@@ -92,13 +92,13 @@ namespace DAL.WelleTra
         /// </summary>
         public bool HasFeeRecord(int empid, string cc, string bcjcRq)
         {
-            var sb = string.Format(@"SELECT count(1)  FROM {0}cyBill1Days WHERE empid=@empid AND type=6 AND cc=@cc AND  bcjcRq=@bcjcRq ", ThisDBName);
+            var sql = string.Format(@"SELECT count(1)  FROM {0}cyBill1Days WHERE empid=@empid AND type=6 AND cc=@cc AND  bcjcRq=@bcjcRq ", ThisDBName);
             SqlParameter[] parameters ={
 			                                   new SqlParameter("@empid", SqlDbType.Int){ Value = empid},
                                                new SqlParameter("@cc", SqlDbType.VarChar,20){ Value = cc},
                                                new SqlParameter("@bcjcRq", SqlDbType.VarChar,10){ Value =bcjcRq}
 	                                       };
-            return DbHelperSQL.Exists(sb.ToString(), parameters);
+            return DbHelperSQL.Exists(sql, parameters);
         }
         /// <summary>
         /// 是否有相同记录  通过jh,流水
@@ -107,13 +107,13 @@ namespace DAL.WelleTra
         {
             // The macStream>0 condition means a zero or negative device serial never counts as a
             // duplicate, so devices that send no serial are not blocked.
-            var sb = string.Format(@"SELECT count(1)  FROM {0}cyBill1Days WHERE empid=@empid and jh=@jh and macStream=@macStream and macStream>0  ", ThisDBName);
+            var sql = string.Format(@"SELECT count(1)  FROM {0}cyBill1Days WHERE empid=@empid and jh=@jh and macStream=@macStream and macStream>0  ", ThisDBName);
             SqlParameter[] parameters ={
 			                                   new SqlParameter("@empid", SqlDbType.Int){ Value = empid},
                                                new SqlParameter("@jh", SqlDbType.Int){ Value = jh},
                                                new SqlParameter("@macStream", SqlDbType.Int){ Value = macStream}
 	                                       };
-            return DbHelperSQL.Exists(sb.ToString(), parameters);
+            return DbHelperSQL.Exists(sql, parameters);
         }
         /// <summary>
         /// 是否有相同记录  通过流水
@@ -122,13 +122,13 @@ namespace DAL.WelleTra
         {
             // The match is on the exact DateTime value together with the serial, so a timestamp
             // that differs by any amount does not match.
-            var sb = string.Format(@"SELECT count(1)  FROM {0}cyBill1Days WHERE empid=@empid and rq=@rq and  macStream=@macStream and macStream>0  ", ThisDBName);
+            var sql = string.Format(@"SELECT count(1)  FROM {0}cyBill1Days WHERE empid=@empid and rq=@rq and  macStream=@macStream and macStream>0  ", ThisDBName);
             SqlParameter[] parameters ={
 			                                   new SqlParameter("@empid", SqlDbType.Int){ Value = empid},
                                                new SqlParameter("@rq", SqlDbType.DateTime){ Value = rq},
                                                new SqlParameter("@macStream", SqlDbType.Int){ Value = macStream}
 	                                       };
-            return DbHelperSQL.Exists(sb.ToString(), parameters);
+            return DbHelperSQL.Exists(sql, parameters);
         }
 
         /// <summary>
@@ -138,12 +138,12 @@ namespace DAL.WelleTra
         {
             // A null or empty order number never matches, so charges without an order id are never
             // seen as duplicates.
-            var sb = string.Format(@"SELECT count(1)  FROM {0}cyBill1Days WHERE empid=@empid and out_trade_id=@out_trade_id and ISNULL( out_trade_id,'')<>''  ", ThisDBName);
+            var sql = string.Format(@"SELECT count(1)  FROM {0}cyBill1Days WHERE empid=@empid and out_trade_id=@out_trade_id and ISNULL( out_trade_id,'')<>''  ", ThisDBName);
             SqlParameter[] parameters ={
 			                                   new SqlParameter("@empid", SqlDbType.Int){ Value = empid},
                                                new SqlParameter("@out_trade_id", SqlDbType.VarChar,50){ Value = out_trade_id}
 	                                       };
-            return DbHelperSQL.Exists(sb.ToString(), parameters);
+            return DbHelperSQL.Exists(sql, parameters);
         }
         /// <summary>
         /// 是否有相同记录  通过订单号  OUT 2 DAYS 
@@ -152,12 +152,12 @@ namespace DAL.WelleTra
         {
             // Same check as the order-number overload, but against cyBill, which is the full table
             // used by GetSum, rather than cyBill1Days.
-            var sb = string.Format(@"SELECT count(1)  FROM {0}cyBill WHERE empid=@empid and out_trade_id=@out_trade_id and ISNULL( out_trade_id,'')<>''  ", ThisDBName);
+            var sql = string.Format(@"SELECT count(1)  FROM {0}cyBill WHERE empid=@empid and out_trade_id=@out_trade_id and ISNULL( out_trade_id,'')<>''  ", ThisDBName);
             SqlParameter[] parameters ={
 			                                   new SqlParameter("@empid", SqlDbType.Int){ Value = empid},
                                                new SqlParameter("@out_trade_id", SqlDbType.VarChar,50){ Value = out_trade_id}
 	                                       };
-            return DbHelperSQL.Exists(sb.ToString(), parameters);
+            return DbHelperSQL.Exists(sql, parameters);
         }
 
 
@@ -178,7 +178,7 @@ namespace DAL.WelleTra
                 // parameter; the server reads them as midnight. UNION (not UNION ALL) would merge
                 // two rows only if every column matched, but the orders column is different in
                 // every row.
-                var sb = string.Format(@"select * from (
+                var sql = string.Format(@"select * from (
 SELECT ISNULL(SUM(je),0) AS je,COUNT(*) AS n,'设备汇总' AS DataType,1 as orders FROM {0}cyBill a
 INNER JOIN {0}cyDEVICE b ON a.jh=b.JH 
 WHERE a.type=6 AND a.rq>='{2}' AND a.rq<'{3}' AND b. bak=@sn
@@ -208,7 +208,7 @@ WHERE a.type=1 AND a.rq>='{2}' AND a.rq<'{3}' )t order by orders
                     new SqlParameter("@sn", SqlDbType.VarChar){ Value = sn ?? string.Empty}};
                 // The query can only throw here; the catch below rethrows and keeps the original
                 // stack trace.
-                dt = DbHelperSQL.Query(sb, parameters).Tables[0];
+                dt = DbHelperSQL.Query(sql, parameters).Tables[0];
 
                 return dt;
             }
@@ -237,7 +237,7 @@ WHERE a.type=1 AND a.rq>='{2}' AND a.rq<'{3}' )t order by orders
                 // The IF NOT EXISTS check keeps one row per out_trade_id, but it is not atomic, so
                 // two calls running at the same time can both insert. A null out_trade_id never
                 // matches in "=", so each such call inserts again.
-                string sb = string.Format(@"
+                string sql = string.Format(@"
                 if not exists(select 8 from {0}[cyBill_Mac] where out_trade_id=@out_trade_id)
                 begin
                 INSERT INTO {0}[cyBill_Mac]
@@ -260,7 +260,7 @@ WHERE a.type=1 AND a.rq>='{2}' AND a.rq<'{3}' )t order by orders
                     new SqlParameter("@out_trade_id", SqlDbType.VarChar,50){ Value = out_trade_id}};
                 // Every exception is ignored, so the caller cannot tell whether the row was
                 // written.
-                DbHelperSQL.ExecuteSql(sb, parameters);
+                DbHelperSQL.ExecuteSql(sql, parameters);
             }
             catch (Exception)
             { }
