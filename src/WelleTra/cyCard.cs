@@ -21,7 +21,7 @@ namespace DAL.WelleTra
         /// Read once per instance from app settings; a missing key becomes an empty string, which
         /// switches off the department filter in GetList.
         /// </summary>
-        private string WaiLaiBumenValue = ConfigurationManager.AppSettings["WaiLaiBumenValue"] == null ? "" : ConfigurationManager.AppSettings["WaiLaiBumenValue"].ToString();
+        private string WaiLaiBumenValue = ConfigurationManager.AppSettings["WaiLaiBumenValue"] == null ? "" : ConfigurationManager.AppSettings["WaiLaiBumenValue"];
         /// <summary>
         /// 构造函数
         /// </summary>

@@ -247,8 +247,7 @@ namespace DAL.WelleTra
                 DataSet ds = DbHelperSQL.Query(sql, parameters);
                 // Reads the column by its raw name, not the quoted one. Nulls are left out, since an
                 // ascending sort puts them first; Rows[0] throws when nothing matches.
-                int jg = Convert.ToInt32(decimal.Parse(ds.Tables[0].Rows[0][order].ToString()) * 100);
-                return jg;
+                return Convert.ToInt32(decimal.Parse(ds.Tables[0].Rows[0][order].ToString()) * 100);
             }
             catch (Exception)
             {
