@@ -197,7 +197,7 @@ namespace DAL.ElveDor
             }
             // CommandNum 101 marks an add-plate command; the other methods select 103, 104, 105,
             // 201 and 200 in the same way.
-            DataRow[] drows = dtCommand.Select(string.Format(" CommandNum='{0}'", 101));
+            DataRow[] drows = dtCommand.Select(string.Format(" CommandNum='{0}'", (int)EnuCommandNum.上传车牌白名单));
             if (drows.Length > 0)
             {
                 Model.ElveDor.whiteCar whitecar = null;
@@ -264,7 +264,7 @@ namespace DAL.ElveDor
             {
                 return;
             }
-            DataRow[] drows = dtCommand.Select(string.Format(" CommandNum='{0}'", 103));
+            DataRow[] drows = dtCommand.Select(string.Format(" CommandNum='{0}'", (int)EnuCommandNum.删除车牌白名单));
             if (drows.Length > 0)
             {
                 Model.ElveDor.whiteCar whitecar = null;
@@ -331,7 +331,7 @@ namespace DAL.ElveDor
             }
             // CommandNum 104 adds a vehicle group. Each command sends exactly one car inside its
             // own group.
-            DataRow[] drows = dtCommand.Select(string.Format(" CommandNum='{0}'", 104));
+            DataRow[] drows = dtCommand.Select(string.Format(" CommandNum='{0}'", (int)EnuCommandNum.下发车辆组));
             if (drows.Length > 0)
             {
                 Model.ElveDor.fixedCar.Root_Add fixedCar = null;
@@ -477,7 +477,7 @@ namespace DAL.ElveDor
             {
                 return;
             }
-            DataRow[] drows = dtCommand.Select(string.Format(" CommandNum='{0}'", 105));
+            DataRow[] drows = dtCommand.Select(string.Format(" CommandNum='{0}'", (int)EnuCommandNum.删除车辆组));
             if (drows.Length > 0)
             {
                 Model.ElveDor.fixedCar.Root_Delete fixedCar = null;
@@ -536,7 +536,7 @@ namespace DAL.ElveDor
             // CommandNum 201 opens the gate (operateType "1"), and 200 in CloseDoor closes it
             // (operateType "2"). lane_code exists only in the mode 1 and CmdType 2 queries; with
             // other loads, reading it throws, and the row is marked -100.
-            DataRow[] drows = dtCommand.Select(string.Format(" CommandNum='{0}'", 201));
+            DataRow[] drows = dtCommand.Select(string.Format(" CommandNum='{0}'", (int)EnuCommandNum.远程开闸));
             if (drows.Length > 0)
             {
                 Model.ElveDor.gateControl gateControl = null;
@@ -591,7 +591,7 @@ namespace DAL.ElveDor
                 return;
             }
 
-            DataRow[] drows = dtCommand.Select(string.Format(" CommandNum='{0}'", 200));
+            DataRow[] drows = dtCommand.Select(string.Format(" CommandNum='{0}'", (int)EnuCommandNum.远程关闸));
             if (drows.Length > 0)
             {
                 Model.ElveDor.gateControl gateControl = null;

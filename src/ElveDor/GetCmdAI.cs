@@ -207,7 +207,7 @@ namespace DAL.ElveDor
         {
             string comid = "", park_code = "";
             if (dtCommand.Rows.Count == 0) return;
-            DataRow[] drs = dtCommand.Select(string.Format(" CommandNum='{0}'", 101));
+            DataRow[] drs = dtCommand.Select(string.Format(" CommandNum='{0}'", (int)EnuCommandNum.上传车牌白名单));
             if (drs.Length > 0)
             {
                 // These are Unix seconds. They are used when Start_date or End_date is blank, so
@@ -320,7 +320,7 @@ namespace DAL.ElveDor
         {
             string comid = "", park_code = "";
             if (dtCommand.Rows.Count == 0) return;
-            DataRow[] drs = dtCommand.Select(string.Format(" CommandNum='{0}'", 103));
+            DataRow[] drs = dtCommand.Select(string.Format(" CommandNum='{0}'", (int)EnuCommandNum.删除车牌白名单));
             if (drs.Length > 0)
             {
                 long TimeStampStart = 1577808000;
@@ -419,7 +419,7 @@ namespace DAL.ElveDor
         {
             string comid = "", park_code = "";
             if (dtCommand.Rows.Count == 0) return;
-            DataRow[] drs = dtCommand.Select(string.Format(" CommandNum='{0}'", 201));
+            DataRow[] drs = dtCommand.Select(string.Format(" CommandNum='{0}'", (int)EnuCommandNum.远程开闸));
             if (drs.Length > 0)
             {
                 // One root object is reused across rows. Every field is overwritten before each
@@ -496,7 +496,7 @@ namespace DAL.ElveDor
         {
             string comid = "", park_code = "";
             if (dtCommand.Rows.Count == 0) return;
-            DataRow[] drs = dtCommand.Select(string.Format(" CommandNum='{0}'", 200));
+            DataRow[] drs = dtCommand.Select(string.Format(" CommandNum='{0}'", (int)EnuCommandNum.远程关闸));
             if (drs.Length > 0)
             {
                 Model.ElveDorAst.operate_liftrod.Root mRoot = new Model.ElveDorAst.operate_liftrod.Root();
