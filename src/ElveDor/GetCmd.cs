@@ -125,7 +125,7 @@ namespace DAL.ElveDor
                     {
                         // Placeholders here are in a different order from the other queries: {1}
                         // is the row limit, {2} the park and {3} the lane.
-                        string str2 = @"SELECT top {1} mp.EmpID, mp.ID AS comid,mp.EmpName AS name,1 AS produceType,mp.HasAdd,
+                        string sqlFormat = @"SELECT top {1} mp.EmpID, mp.ID AS comid,mp.EmpName AS name,1 AS produceType,mp.HasAdd,
                         mp.CommandNum,mp.park_id,mp.park_code,mc.cam_id,isnull(F.M3,'') AS token,CONVERT(VARCHAR(16), mp.Start_date,120) AS Start_date,CONVERT(VARCHAR(16), mp.End_date,120) AS End_date,
                         ef.Status,mp.Chepai ,EF.Shenfenzheng, ef.RuzhiRq,ef.LiZhiRq,
                         ef.FK,isnull(ef.ShoujiHaoma,'')  AS ShoujiHaoma,ef.chepaitype,mc.lane_id,H.CategoryCode AS lane_code
@@ -139,7 +139,7 @@ namespace DAL.ElveDor
 
                         // park_id and lane_id go through SqlText, so a quote in either is doubled
                         // before it is placed inside the quoted SQL literal.
-                        strsql = string.Format(str2, DBName == "" ? "" : DBName + ".", TOPcount, SqlText(_LTPCacheInfo.park_id), SqlText(_LTPCacheInfo.lane_id));
+                        strsql = string.Format(sqlFormat, DBName == "" ? "" : DBName + ".", TOPcount, SqlText(_LTPCacheInfo.park_id), SqlText(_LTPCacheInfo.lane_id));
                     }
                     dtCommand = DbHelperSQL.Query(strsql).Tables[0];
                 }
@@ -174,11 +174,11 @@ namespace DAL.ElveDor
             try
             {
                 var client = new RestSharp.RestClient(postUrl);
-                var requestOne = new RestSharp.RestRequest(RestSharp.Method.POST);
-                requestOne.AddParameter("application/json", paramData, RestSharp.ParameterType.RequestBody);
-                requestOne.AddHeader("Content-Type", "application/json");
-                RestSharp.IRestResponse response1 = client.Execute(requestOne);
-                strResult = response1.Content;
+                var request = new RestSharp.RestRequest(RestSharp.Method.POST);
+                request.AddParameter("application/json", paramData, RestSharp.ParameterType.RequestBody);
+                request.AddHeader("Content-Type", "application/json");
+                RestSharp.IRestResponse response = client.Execute(request);
+                strResult = response.Content;
                 return strResult;
             }
             catch (Exception ex)
@@ -203,7 +203,7 @@ namespace DAL.ElveDor
                 Model.ElveDor.whiteCar whitecar = null;
                 Model.ElveDor.PostResult result = null;
                 // Util.MitenixUrl is the base address, and the relative path is appended to it.
-                string calllStr = Util.MitenixUrl + strwhiteCarAddUrl;
+                string postUrl = Util.MitenixUrl + strwhiteCarAddUrl;
                 for (int i = 0; i < drows.Length; i++)
                 {
                     strcomid = drows[i]["comid"].ToString().Trim();
@@ -229,7 +229,7 @@ namespace DAL.ElveDor
                         }
                         string json = JsonConvert.SerializeObject(whitecar);
                         //调用接口增加车牌
-                        string responseStr = GenHttpJson(calllStr, json);
+                        string responseStr = GenHttpJson(postUrl, json);
                         result = JsonConvert.DeserializeObject<Model.ElveDor.PostResult>(responseStr);
                         // Only code 0 counts as success. If the response is not JSON, result may
                         // be null, which lands in the catch block and marks the row -100.
@@ -269,7 +269,7 @@ namespace DAL.ElveDor
             {
                 Model.ElveDor.whiteCar whitecar = null;
                 Model.ElveDor.PostResult result = null;
-                string calllStr = Util.MitenixUrl + strwhiteCarDeleteUrl;
+                string postUrl = Util.MitenixUrl + strwhiteCarDeleteUrl;
                 for (int i = 0; i < drows.Length; i++)
                 {
                     strcomid = drows[i]["comid"].ToString().Trim();
@@ -292,7 +292,7 @@ namespace DAL.ElveDor
                             continue;
                         }
                         string json = JsonConvert.SerializeObject(whitecar);
-                        string responseStr = GenHttpJson(calllStr, json);
+                        string responseStr = GenHttpJson(postUrl, json);
                         result = JsonConvert.DeserializeObject<Model.ElveDor.PostResult>(responseStr);
                         if (result.code == 0)
                         {
@@ -337,7 +337,7 @@ namespace DAL.ElveDor
                 Model.ElveDor.fixedCar.Root_Add fixedCar = null;
                 Model.ElveDor.fixedCar.CarsItem car = null;
                 Model.ElveDor.PostResult result = null;
-                string calllStr = Util.MitenixUrl + strwhiteCarGroupAddUrl;
+                string postUrl = Util.MitenixUrl + strwhiteCarGroupAddUrl;
                 for (int i = 0; i < drows.Length; i++)
                 {
                     strcomid = drows[i]["comid"].ToString().Trim();
@@ -446,7 +446,7 @@ namespace DAL.ElveDor
                         fixedCar.cars.Add(car);
                         string json = JsonConvert.SerializeObject(fixedCar);
                         //调用接口增加车牌组
-                        string responseStr = GenHttpJson(calllStr, json);
+                        string responseStr = GenHttpJson(postUrl, json);
                         result = JsonConvert.DeserializeObject<Model.ElveDor.PostResult>(responseStr);
                         if (result.code == 0)
                         {
@@ -482,7 +482,7 @@ namespace DAL.ElveDor
             {
                 Model.ElveDor.fixedCar.Root_Delete fixedCar = null;
                 Model.ElveDor.PostResult result = null;
-                string calllStr = Util.MitenixUrl + strwhiteCarGroupDeleteUrl;
+                string postUrl = Util.MitenixUrl + strwhiteCarGroupDeleteUrl;
                 for (int i = 0; i < drows.Length; i++)
                 {
                     strcomid = drows[i]["comid"].ToString().Trim();
@@ -501,7 +501,7 @@ namespace DAL.ElveDor
                         fixedCar.groupName = string.Format("[{0}]{1}", drows[i]["EmpID"].ToString().Trim(), drows[i]["Chepai"].ToString().Trim());
                         string json = JsonConvert.SerializeObject(fixedCar);
                         //调用接口删除车牌组
-                        string responseStr = GenHttpJson(calllStr, json);
+                        string responseStr = GenHttpJson(postUrl, json);
                         result = JsonConvert.DeserializeObject<Model.ElveDor.PostResult>(responseStr);
                         if (result.code == 0)
                         {
@@ -541,7 +541,7 @@ namespace DAL.ElveDor
             {
                 Model.ElveDor.gateControl gateControl = null;
                 Model.ElveDor.PostResult result = null;
-                string calllStr = Util.MitenixUrl + this.gateControl;
+                string postUrl = Util.MitenixUrl + this.gateControl;
                 for (int i = 0; i < drows.Length; i++)
                 {
                     strcomid = drows[i]["comid"].ToString().Trim();
@@ -559,7 +559,7 @@ namespace DAL.ElveDor
                         }
                         string json = JsonConvert.SerializeObject(gateControl);
                         //调用接口开闸
-                        string responseStr = GenHttpJson(calllStr, json);
+                        string responseStr = GenHttpJson(postUrl, json);
                         result = JsonConvert.DeserializeObject<Model.ElveDor.PostResult>(responseStr);
                         if (result.code == 0)
                         {
@@ -596,7 +596,7 @@ namespace DAL.ElveDor
             {
                 Model.ElveDor.gateControl gateControl = null;
                 Model.ElveDor.PostResult result = null;
-                string calllStr = Util.MitenixUrl + this.gateControl;
+                string postUrl = Util.MitenixUrl + this.gateControl;
                 for (int i = 0; i < drows.Length; i++)
                 {
                     strcomid = drows[i]["comid"].ToString().Trim();
@@ -614,7 +614,7 @@ namespace DAL.ElveDor
                         }
                         string json = JsonConvert.SerializeObject(gateControl);
                         //调用接口关闸
-                        string responseStr = GenHttpJson(calllStr, json);
+                        string responseStr = GenHttpJson(postUrl, json);
                         result = JsonConvert.DeserializeObject<Model.ElveDor.PostResult>(responseStr);
                         if (result.code == 0)
                         {
