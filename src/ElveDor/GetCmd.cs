@@ -39,8 +39,6 @@ namespace DAL.ElveDor
         string strwhiteCarGroupDeleteUrl = "/insideOpen/api/fixedCar/delete";
 
 
-        string gateControl = "/insideOpen/api/device/gateControl";
-
         /// <summary>
         /// CmdType chooses the filter when SiteAndAttendance is 2, 3 or 4: 0 filters by camera
         /// (cam_id), 1 by park (park_id, with cam_id returned empty), and 2 by park and lane (it
@@ -541,7 +539,7 @@ namespace DAL.ElveDor
             {
                 Model.ElveDor.gateControl gateControl = null;
                 Model.ElveDor.PostResult result = null;
-                string postUrl = Util.MitenixUrl + this.gateControl;
+                string postUrl = Util.MitenixUrl + strgateControlUrl;
                 for (int i = 0; i < drows.Length; i++)
                 {
                     strcomid = drows[i]["comid"].ToString().Trim();
@@ -596,7 +594,7 @@ namespace DAL.ElveDor
             {
                 Model.ElveDor.gateControl gateControl = null;
                 Model.ElveDor.PostResult result = null;
-                string postUrl = Util.MitenixUrl + this.gateControl;
+                string postUrl = Util.MitenixUrl + strgateControlUrl;
                 for (int i = 0; i < drows.Length; i++)
                 {
                     strcomid = drows[i]["comid"].ToString().Trim();
