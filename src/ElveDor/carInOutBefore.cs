@@ -47,7 +47,7 @@ namespace DAL.ElveDor
         /// <summary>
         /// 是否存在该记录
         /// </summary>
-        public bool ExistsOutID(Int64 inID)
+        public bool ExistsOutID(Int64 outID)
         {
             StringBuilder strSql = new StringBuilder();
             strSql.Append("select count(1) from " + ThisDBName + "t_carInOutBefore");
@@ -55,7 +55,7 @@ namespace DAL.ElveDor
             strSql.Append(" where outID=@outID");
             SqlParameter[] parameters = {
 					new SqlParameter("@outID", SqlDbType.Decimal)			};
-            parameters[0].Value = inID;
+            parameters[0].Value = outID;
 
             return DbHelperSQL.Exists(strSql.ToString(), parameters);
         }
@@ -243,7 +243,7 @@ namespace DAL.ElveDor
 
                 // An ID or parkingId that matches no row leaves rows at 0, and the method returns
                 // false.
-                rows = DbHelperSQL.ExecuteSql(strSql.ToString(), parameters);
+                rows = DbHelperSQL.ExecuteSql(strSql, parameters);
             }
             else
             {
@@ -259,7 +259,7 @@ namespace DAL.ElveDor
                 parameters[2].Value = model.imgUrl;
                 parameters[3].Value = model.plateImgUrl;
 
-                rows = DbHelperSQL.ExecuteSql(strSql.ToString(), parameters);
+                rows = DbHelperSQL.ExecuteSql(strSql, parameters);
             }
 
             if (rows > 0)
