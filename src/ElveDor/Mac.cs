@@ -150,7 +150,7 @@ namespace DAL.ElveDor
         {
             var siteAndAttendance = DBUtility.Util.SiteAndAttendance;
             string dbN = cache.GetDBName();
-            string MacCmdSqlMacCmdSql = "";
+            string MacCmdSql = "";
             List<Model.ElveDor.tb_iocar_dev> cc = new List<Model.ElveDor.tb_iocar_dev>();
             var objMac = DataCache.GetCache(Macdata);
             cc = (List<Model.ElveDor.tb_iocar_dev>)(objMac);
@@ -622,8 +622,7 @@ where  F.Deleted=0 and A.OperSing=0 AND A.DoType=1
         /// <returns></returns>
         public static object GetCache(string CacheName)
         {
-            var obj = DataCache.GetCache(CacheName);
-            return obj;
+            return DataCache.GetCache(CacheName);
         }
 
         public static void SetCache(string CacheName, object obj)
