@@ -95,23 +95,23 @@ namespace DAL.ElveDor
         /// Same lookup-or-insert as for parking lots, in the ParkLane group. M1 stores the parking
         /// id and M2 the direction.
         /// </summary>
-        public string Add(Model.ElveDor.get_lane.Data parkingInfo)
+        public string Add(Model.ElveDor.get_lane.Data laneInfo)
         {
             string laneid = "0";
             StringBuilder strSql1 = new StringBuilder();
             strSql1.Append(@"SELECT CategoryID, CategoryCode, CategoryName, GroupName, Remark, Deleted FROM " + ThisDBName + "AllCategory WHERE GroupName='ParkLane' and Deleted=0 and CategoryCode=@CategoryCode ");
             SqlParameter[] selectParameters = {
-                    new SqlParameter("@CategoryCode", SqlText(parkingInfo.laneId)) };
+                    new SqlParameter("@CategoryCode", SqlText(laneInfo.laneId)) };
             DataTable dtLane = DbHelperSQL.Query(strSql1.ToString(), selectParameters).Tables[0];
             if (dtLane.Rows.Count < 1)
             {
                 strSql1.Clear();
                 strSql1.Append(@"INSERT INTO " + ThisDBName + "AllCategory(CategoryCode, CategoryName, GroupName, Remark,M1,M2) VALUES(@CategoryCode,@CategoryName,'ParkLane','车场通道自动生成',@M1,@M2);select @@IDENTITY");
                 SqlParameter[] insertParameters = {
-                        new SqlParameter("@CategoryCode", SqlText(parkingInfo.laneId)),
-                        new SqlParameter("@CategoryName", SqlText(parkingInfo.laneName)),
-                        new SqlParameter("@M1", SqlText(parkingInfo.parkingId)),
-                        new SqlParameter("@M2", SqlText(parkingInfo.direction)) };
+                        new SqlParameter("@CategoryCode", SqlText(laneInfo.laneId)),
+                        new SqlParameter("@CategoryName", SqlText(laneInfo.laneName)),
+                        new SqlParameter("@M1", SqlText(laneInfo.parkingId)),
+                        new SqlParameter("@M2", SqlText(laneInfo.direction)) };
                 object objLane = DbHelperSQL.GetSingle(strSql1.ToString(), insertParameters);
                 if (objLane == null)
                 {
