@@ -124,52 +124,52 @@ namespace DAL
             DataRow[] rows = null;
             if (dt != null && dt.Rows.Count > 0)
             {
-                LTPCache vCahe = new LTPCache();
+                LTPCache vCache = new LTPCache();
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
                     row = dt.Rows[i];
                     // A fresh object per row; reusing one would make every list entry point at the
                     // last row.
-                    vCahe = new LTPCache();
-                    vCahe.Area = row["Area"].ToString();
-                    vCahe.AreaName = row["AreaName"].ToString();
+                    vCache = new LTPCache();
+                    vCache.Area = row["Area"].ToString();
+                    vCache.AreaName = row["AreaName"].ToString();
                     if (rSiteAndAttendance.Equals("1"))
                     {
                         // Mode 1 uses Area as the department ID; a non-numeric Area throws out of
                         // Setcache, and the list is then not stored.
-                        vCahe.DeptID = int.Parse(vCahe.Area);
+                        vCache.DeptID = int.Parse(vCache.Area);
                     }
-                    vCahe.devType = int.Parse(row["devType"].ToString());
-                    vCahe.devTypeUse = row["devTypeUse"].ToString();
+                    vCache.devType = int.Parse(row["devType"].ToString());
+                    vCache.devTypeUse = row["devTypeUse"].ToString();
                     // Outside mode 2 a devTypeUse of "5" puts PZNO into wz.
                     if (!rSiteAndAttendance.Equals("2"))
                     {
-                        vCahe.inout = int.Parse(row["inout"].ToString());
-                        if (vCahe.devTypeUse.Equals("5"))
-                            vCahe.wz = row["PZNO"].ToString();
+                        vCache.inout = int.Parse(row["inout"].ToString());
+                        if (vCache.devTypeUse.Equals("5"))
+                            vCache.wz = row["PZNO"].ToString();
                     }
 
-                    vCahe.EnableFk = row["EnableFk"].ToString();
-                    vCahe.MacYzfs = int.Parse(row["MacYzfs"].ToString());
-                    vCahe.inout = int.Parse(row["inout"].ToString());
-                    vCahe.machine_sn = row["machine_sn"].ToString();
-                    vCahe.MachineAlias = row["MachineAlias"].ToString();
-                    vCahe.PZNO = row["PZNO"].ToString();
+                    vCache.EnableFk = row["EnableFk"].ToString();
+                    vCache.MacYzfs = int.Parse(row["MacYzfs"].ToString());
+                    vCache.inout = int.Parse(row["inout"].ToString());
+                    vCache.machine_sn = row["machine_sn"].ToString();
+                    vCache.MachineAlias = row["MachineAlias"].ToString();
+                    vCache.PZNO = row["PZNO"].ToString();
 
-                    vCahe.ID = int.Parse(row["ID"].ToString());
-                    vCahe.InSchool = int.Parse(row["InSchool"].ToString());
-                    vCahe.FromTable = row["FromTable"].ToString();
-                    vCahe.CustomCode = "";
-                    vCahe.SiteAndAttendance = rSiteAndAttendance;
+                    vCache.ID = int.Parse(row["ID"].ToString());
+                    vCache.InSchool = int.Parse(row["InSchool"].ToString());
+                    vCache.FromTable = row["FromTable"].ToString();
+                    vCache.CustomCode = "";
+                    vCache.SiteAndAttendance = rSiteAndAttendance;
                     // Modes 3 and 4 keep each row's own database and tag it with the enterprise
                     // Code; other modes use the site database from GetDBName.
                     if (dtCom != null && (rSiteAndAttendance == "4" || rSiteAndAttendance == "3"))
                     {
-                        vCahe.DBName = row["db_name"].ToString();
-                        rows = dtCom.Select(string.Format("DBName='{0}'", vCahe.DBName));
+                        vCache.DBName = row["db_name"].ToString();
+                        rows = dtCom.Select(string.Format("DBName='{0}'", vCache.DBName));
                         if (rows.Length > 0)
                         {
-                            vCahe.CustomCode = rows[0]["Code"].ToString();
+                            vCache.CustomCode = rows[0]["Code"].ToString();
                         }
                         else
                         {
@@ -180,19 +180,19 @@ namespace DAL
                     }
                     else
                     {
-                        vCahe.DBName = rDBName;
+                        vCache.DBName = rDBName;
                     }
                     // DBNameStr is a ready-made "[name].dbo." prefix for cross-database SQL; with
                     // an empty database name it stays unset and queries run against the current
                     // database.
-                    if (!string.IsNullOrEmpty(vCahe.DBName))
+                    if (!string.IsNullOrEmpty(vCache.DBName))
                     {
-                        vCahe.DBNameStr = string.Format("[{0}].dbo.", vCahe.DBName);
+                        vCache.DBNameStr = string.Format("[{0}].dbo.", vCache.DBName);
                     }
 
-                    if (DBUtility.Util.IsYuFan(vCahe.machine_sn))
+                    if (DBUtility.Util.IsYuFan(vCache.machine_sn))
                     {
-                        vCahe.MachinesProduct = EnuMachinesProduct.Gz.ToString();
+                        vCache.MachinesProduct = EnuMachinesProduct.Gz.ToString();
                     }
 
                     // Failures in the extra lookups or the column check are swallowed so one bad
@@ -203,20 +203,20 @@ namespace DAL
                         // devType 200 devices in modes 2 to 4 carry their canteen device settings
                         // and, when FeeRuleID is positive, their fee rule, so payment requests
                         // need no further lookups.
-                        if ((rSiteAndAttendance == "2" || rSiteAndAttendance == "3" || rSiteAndAttendance == "4") && vCahe.devType == 200)
+                        if ((rSiteAndAttendance == "2" || rSiteAndAttendance == "3" || rSiteAndAttendance == "4") && vCache.devType == 200)
                         {
-                            var cyDeviceM = new cyDEVICE(vCahe.DBName);
-                            vCahe.smCyDEVICE = cyDeviceM.GetModelCache60(vCahe.machine_sn);
+                            var cyDeviceM = new cyDEVICE(vCache.DBName);
+                            vCache.smCyDEVICE = cyDeviceM.GetModelCache60(vCache.machine_sn);
 
                             // FeeRuleID may come back empty from the UNION or view; empty leaves
                             // the default, and zero or negative values load no rule.
                             if (row["FeeRuleID"].ToString() != "")
                             {
-                                vCahe.FeeRuleID = int.Parse(row["FeeRuleID"].ToString());
-                                if (vCahe.FeeRuleID > 0)
+                                vCache.FeeRuleID = int.Parse(row["FeeRuleID"].ToString());
+                                if (vCache.FeeRuleID > 0)
                                 {
-                                    var cyFaceFeeRuleM = new cyFaceFeeRule(vCahe.DBName);
-                                    vCahe.smCyFaceFeeRule = cyFaceFeeRuleM.GetModelCache60(vCahe.FeeRuleID);
+                                    var cyFaceFeeRuleM = new cyFaceFeeRule(vCache.DBName);
+                                    vCache.smCyFaceFeeRule = cyFaceFeeRuleM.GetModelCache60(vCache.FeeRuleID);
                                 }
                             }
 
@@ -226,13 +226,13 @@ namespace DAL
 
                         // Runs once per database name thanks to hasIniSqlDB, so calling it per row
                         // costs only a list lookup after the first device of each database.
-                        IniSql(vCahe.DBName, rSiteAndAttendance);
+                        IniSql(vCache.DBName, rSiteAndAttendance);
                     }
                     catch (Exception)
                     {
 
                     }
-                    myList.Add(vCahe);
+                    myList.Add(vCache);
                 }
 
             }
