@@ -268,8 +268,7 @@ namespace DAL
 
             // Null when the cache has expired or was never built; an empty list is handled the
             // same way as null.
-            List<LTPCache> obj = (List<LTPCache>)DataCache.GetCache(Macdata);
-            myList = obj;
+            myList = (List<LTPCache>)DataCache.GetCache(Macdata);
             if (myList != null && myList.Count > 0)
             {
                 // Serial numbers are compared exactly, case included.
@@ -298,10 +297,9 @@ namespace DAL
                 // First use, or after expiry or ReSetMacCache: build the list, then search it.
                 Setcache();
 
-                object _obj = (List<LTPCache>)DataCache.GetCache(Macdata);
                 // Setcache always stores a list, so this is only null if the entry has already
                 // been evicted again.
-                nMyList = (List<LTPCache>)(_obj);
+                nMyList = (List<LTPCache>)DataCache.GetCache(Macdata);
 
                 LTPCache tCache = (from c in nMyList where c.machine_sn.Equals(sn) select c).FirstOrDefault();
                 if (tCache != null)
@@ -401,7 +399,7 @@ namespace DAL
             // One status per device serial and user, held for 5 minutes.
             string strKey = string.Format("GetCacheEmpStatus_{0}_{1}", sn, userid);
             object _obj = DataCache.GetCache(strKey);
-            int Status11 = 0;
+            int status = 0;
             // The cached value is returned unchanged when newStatus is outside 0 to 3, or when the
             // cached status is 1 or 2; so a stored 1 or 2 is not replaced by any new status until
             // it expires or is removed.
@@ -409,7 +407,7 @@ namespace DAL
             {
                 // The cached object is unboxed straight to int, so only int values may be stored
                 // under this key.
-                Status11 = (int)(_obj);
+                status = (int)(_obj);
             }
             else
             {
@@ -421,7 +419,7 @@ namespace DAL
                     // cached.
                     if (_obj == null || newStatus == 1 || newStatus == 2 || _obj.ToString() == "0")
                     {
-                        Status11 = newStatus;
+                        status = newStatus;
                         DataCache.SetCache(strKey, newStatus, DateTime.Now.AddMinutes(5), TimeSpan.Zero);
 
                     }
@@ -436,7 +434,7 @@ namespace DAL
                 }
 
             }
-            return Status11;
+            return status;
 
         }
         /// <summary>
@@ -478,17 +476,17 @@ namespace DAL
         /// <param name="sn"></param>
         /// <param name="comid"></param>
         /// <returns></returns>
-        public static string GetCacheEmpComid(string sn, int comid, string userid11)
+        public static string GetCacheEmpComid(string sn, int comid, string userid)
         {
 
             string re = "";
             // One value per device serial and comid, held for 5 minutes.
             string strKey = string.Format("GetCacheEmpComid_{0}_{1}", sn, comid);
             object _obj = DataCache.GetCache(strKey);
-            // A non-empty cached value is kept whatever userid11 is; the new value is only stored
-            // when nothing non-empty is cached, and then even an empty userid11 is stored and
+            // A non-empty cached value is kept whatever userid is; the new value is only stored
+            // when nothing non-empty is cached, and then even an empty userid is stored and
             // returned.
-            if (_obj != null && _obj.ToString() != "" && userid11 != "")
+            if (_obj != null && _obj.ToString() != "" && userid != "")
             {
                 re = (string)_obj;
             }
@@ -496,14 +494,14 @@ namespace DAL
             {
                 try
                 {
-                    if (_obj != null && _obj.ToString() != "" && userid11 == "")
+                    if (_obj != null && _obj.ToString() != "" && userid == "")
                     {
                         re = (string)_obj;
                     }
                     else
                     {
-                        re = userid11;
-                        DataCache.SetCache(strKey, userid11, DateTime.Now.AddMinutes(5), TimeSpan.Zero);
+                        re = userid;
+                        DataCache.SetCache(strKey, userid, DateTime.Now.AddMinutes(5), TimeSpan.Zero);
                     }
 
                 }
