@@ -399,7 +399,7 @@ namespace DAL
             //sqlserver考勤
             if (SiteAndAttendance.Equals("1"))
             {
-                DataTable dt = DtSelectTop(TOPcount, 105, dtCommand);
+                DataTable dt = DtSelectTop(TOPcount, (int)Model.CommandNum.AEmp, dtCommand);
 
                 if (dt.Rows.Count > 0)
                 {
@@ -501,7 +501,7 @@ namespace DAL
             {
                 //门禁
 
-                DataTable dt = DtSelectTop(TOPcount, 105, dtCommand);
+                DataTable dt = DtSelectTop(TOPcount, (int)Model.CommandNum.AEmp, dtCommand);
 
                 int TimeID = 0;
 
@@ -609,7 +609,7 @@ namespace DAL
             else
             {
 
-                DataTable dt = DtSelectTop(TOPcount, 105, dtCommand);
+                DataTable dt = DtSelectTop(TOPcount, (int)Model.CommandNum.AEmp, dtCommand);
 
                 int TimeID = 0;
                 bool UseFk = false;
@@ -802,7 +802,7 @@ namespace DAL
         /// <returns></returns>
         public string GetDeleteempsItem(string sn, int devtype)
         {
-            DataTable dt = DtSelectTop(TOPcount, 106, dtCommand);
+            DataTable dt = DtSelectTop(TOPcount, (int)Model.CommandNum.DEMP, dtCommand);
 
 
 
@@ -828,7 +828,7 @@ namespace DAL
         /// <returns></returns>
         public string GetDeleteallemps(string sn, int devtype)
         {
-            DataTable dt = DtSelectTop(TOPcount, 107, dtCommand);
+            DataTable dt = DtSelectTop(TOPcount, (int)Model.CommandNum.BDelPerson, dtCommand);
 
 
 
@@ -863,7 +863,7 @@ namespace DAL
         public string GetServertime(string sn, int devtype)
         {
             string result = "[]";
-            DataTable dt = DtSelectTop(1, 100, dtCommand);
+            DataTable dt = DtSelectTop(1, (int)Model.CommandNum.SYSTIME, dtCommand);
             if (dt.Rows.Count > 0)
             {
                 string comid = dt.Rows[0]["comid"].ToString();
@@ -888,7 +888,7 @@ namespace DAL
         public string GetStartdev(string sn, int devtype)
         {
             string result = "[]";
-            DataTable dt = DtSelectTop(1, 114, dtCommand);
+            DataTable dt = DtSelectTop(1, (int)Model.CommandNum.Startdev, dtCommand);
             if (dt.Rows.Count > 0)
             {
                 if (sn.Length == 16 && sn.IndexOf('P') == 0)
@@ -917,11 +917,11 @@ namespace DAL
         {
             DataTable dt;
 
-            dt = DtSelectTop(1, 102, dtCommand);
+            dt = DtSelectTop(1, (int)Model.CommandNum.DATDjl, dtCommand);
             if (dt.Rows.Count == 0)
-                dt = DtSelectTop(1, 101, dtCommand);
+                dt = DtSelectTop(1, (int)Model.CommandNum.QTXJL, dtCommand);
             if (dt.Rows.Count == 0)
-                dt = DtSelectTop(1, 203, dtCommand);
+                dt = DtSelectTop(1, (int)Model.CommandNum.HQJLBC, dtCommand);
             if (dt.Rows.Count == 0)
                 dt = DtSelectTop(1, 234, dtCommand);
 
@@ -939,7 +939,7 @@ namespace DAL
         /// <returns></returns>
         public string GetDevsUser(string sn, int devtype)
         {
-            DataTable dt = DtSelectTop(TOPcount, 133, dtCommand);
+            DataTable dt = DtSelectTop(TOPcount, (int)Model.CommandNum.SUSER, dtCommand);
             string result = Util.getJsonStr(dt);
             count += dt.Rows.Count;
             return result;
@@ -958,7 +958,7 @@ namespace DAL
             Model.LTPCache LTPCacheInfo = cache.GetCache(sn);
 
 
-            DataTable dt = DtSelectTop(TOPcount, 119, dtCommand);
+            DataTable dt = DtSelectTop(TOPcount, (int)Model.CommandNum.SDEV, dtCommand);
 
 
             string result = Util.getJsonStr(dt);
@@ -1000,7 +1000,7 @@ namespace DAL
             Model.LTPCache LTPCacheInfo = cache.GetCache(sn);
 
 
-            DataTable dt = DtSelectTop(TOPcount, 111, dtCommand);
+            DataTable dt = DtSelectTop(TOPcount, (int)Model.CommandNum.CSJ, dtCommand);
 
 
             string result = Util.getJsonStr(dt);
@@ -1017,7 +1017,7 @@ namespace DAL
         public string upgradedevs(string sn, int devtype)
         {
             string ret = "[]";
-            DataTable dt = DtSelectTop(TOPcount, 117, dtCommand);
+            DataTable dt = DtSelectTop(TOPcount, (int)Model.CommandNum.upd, dtCommand);
 
             if (dt.Rows.Count > 0)
             {
