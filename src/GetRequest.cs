@@ -445,9 +445,8 @@ namespace DAL
 
                         string f = dt.Rows[i]["EmpPhotoNow"].ToString();
                         string p = f.Replace("/", "\\");
-                        string b = Util.GetBase64FromImage(BSPath + "\\" + p);
 
-                        model.face_template = b;
+                        model.face_template = Util.GetBase64FromImage(BSPath + "\\" + p);
 
                         if (model.enroll_type == "0")
                         {
@@ -546,13 +545,13 @@ namespace DAL
                         if (model.enroll_type == "")
                             model.enroll_type = "0";
 
-                        string ttt = dt.Rows[i]["face_template"].ToString();
-                        byte[] bigin;
+                        string faceTemplate = dt.Rows[i]["face_template"].ToString();
+                        byte[] faceBytes;
 
-                        if (ttt != "")
+                        if (faceTemplate != "")
                         {
-                            bigin = (byte[])dt.Rows[i]["face_template"];
-                            model.face_template = Convert.ToBase64String(bigin);
+                            faceBytes = (byte[])dt.Rows[i]["face_template"];
+                            model.face_template = Convert.ToBase64String(faceBytes);
                         }
 
 
@@ -657,13 +656,13 @@ namespace DAL
                         if (model.enroll_type == "")
                             model.enroll_type = "0";
 
-                        string ttt = dt.Rows[i]["face_template"].ToString();
-                        byte[] bigin;
+                        string faceTemplate = dt.Rows[i]["face_template"].ToString();
+                        byte[] faceBytes;
 
-                        if (ttt != "")
+                        if (faceTemplate != "")
                         {
-                            bigin = (byte[])dt.Rows[i]["face_template"];
-                            model.face_template = Convert.ToBase64String(bigin);
+                            faceBytes = (byte[])dt.Rows[i]["face_template"];
+                            model.face_template = Convert.ToBase64String(faceBytes);
                         }
 
                         if (LTPCacheInfo.MacYzfs != -1)
