@@ -145,11 +145,11 @@ namespace DAL
                 }
 
                 //人员比对
-                var mcurrentCompany = list.Where(c => c.EmpID.Equals(EmpID)).FirstOrDefault();
-                if (mcurrentCompany != null)
+                var empArea = list.Where(c => c.EmpID.Equals(EmpID)).FirstOrDefault();
+                if (empArea != null)
                 {
-                    var mcurrentCompanyDefault = list.Where(c => c.EmpID.Equals(EmpID) && _mac.Area.Equals(c.AreaID)).FirstOrDefault();
-                    if (mcurrentCompanyDefault != null)
+                    var empAreaOfDevice = list.Where(c => c.EmpID.Equals(EmpID) && _mac.Area.Equals(c.AreaID)).FirstOrDefault();
+                    if (empAreaOfDevice != null)
                     {
                         // ValidStatus 0 means the person is allowed in this device's area; 1 means
                         // either unknown staff or no grant for this area.
