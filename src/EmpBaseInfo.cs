@@ -143,7 +143,6 @@ namespace DAL
             SqlParameter[] parameters = {
 					new SqlParameter("@ID", SqlDbType.Int,4)			};
             parameters[0].Value = ID;
-            Model.WelleTra.cyFaceFeeRule model = new Model.WelleTra.cyFaceFeeRule();
             DataSet ds = DbHelperSQL.Query(strSql.ToString(), parameters);
             // Only the first row is used, since the query filters on ID.
             if (ds.Tables[0].Rows.Count > 0)

@@ -296,8 +296,7 @@ namespace DAL
            
 			// djsj is sent as varchar and SQL Server converts it for comparison with UpdateTime,
 			// so it must be in a date format the server accepts.
-			DataTable dr = DbHelperSQL.Query(strSql, parameters).Tables[0];
-			return dr;
+			return DbHelperSQL.Query(strSql, parameters).Tables[0];
 		}
 		/// <summary>
 		/// 更新状态
