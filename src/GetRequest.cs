@@ -14,7 +14,7 @@ namespace DAL
 
         string SiteAndAttendance = cache.GetSiteAndAttendance();
 
-        int TOPcount = int.Parse(ConfigurationManager.AppSettings["count"].ToString());
+        int TOPcount = int.Parse(ConfigurationManager.AppSettings["count"]);
         Model.LTPCache LTPCacheInfo = null;
         protected string DBName = "";
 
