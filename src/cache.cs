@@ -124,52 +124,52 @@ namespace DAL
             DataRow[] rows = null;
             if (dt != null && dt.Rows.Count > 0)
             {
-                LTPCache vCahe = new LTPCache();
+                LTPCache vCache = new LTPCache();
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
                     row = dt.Rows[i];
                     // A fresh object per row; reusing one would make every list entry point at the
                     // last row.
-                    vCahe = new LTPCache();
-                    vCahe.Area = row["Area"].ToString();
-                    vCahe.AreaName = row["AreaName"].ToString();
+                    vCache = new LTPCache();
+                    vCache.Area = row["Area"].ToString();
+                    vCache.AreaName = row["AreaName"].ToString();
                     if (rSiteAndAttendance.Equals("1"))
                     {
                         // Mode 1 uses Area as the department ID; a non-numeric Area throws out of
                         // Setcache, and the list is then not stored.
-                        vCahe.DeptID = int.Parse(vCahe.Area);
+                        vCache.DeptID = int.Parse(vCache.Area);
                     }
-                    vCahe.devType = int.Parse(row["devType"].ToString());
-                    vCahe.devTypeUse = row["devTypeUse"].ToString();
+                    vCache.devType = int.Parse(row["devType"].ToString());
+                    vCache.devTypeUse = row["devTypeUse"].ToString();
                     // Outside mode 2 a devTypeUse of "5" puts PZNO into wz.
                     if (!rSiteAndAttendance.Equals("2"))
                     {
-                        vCahe.inout = int.Parse(row["inout"].ToString());
-                        if (vCahe.devTypeUse.Equals("5"))
-                            vCahe.wz = row["PZNO"].ToString();
+                        vCache.inout = int.Parse(row["inout"].ToString());
+                        if (vCache.devTypeUse.Equals("5"))
+                            vCache.wz = row["PZNO"].ToString();
                     }
 
-                    vCahe.EnableFk = row["EnableFk"].ToString();
-                    vCahe.MacYzfs = int.Parse(row["MacYzfs"].ToString());
-                    vCahe.inout = int.Parse(row["inout"].ToString());
-                    vCahe.machine_sn = row["machine_sn"].ToString();
-                    vCahe.MachineAlias = row["MachineAlias"].ToString();
-                    vCahe.PZNO = row["PZNO"].ToString();
+                    vCache.EnableFk = row["EnableFk"].ToString();
+                    vCache.MacYzfs = int.Parse(row["MacYzfs"].ToString());
+                    vCache.inout = int.Parse(row["inout"].ToString());
+                    vCache.machine_sn = row["machine_sn"].ToString();
+                    vCache.MachineAlias = row["MachineAlias"].ToString();
+                    vCache.PZNO = row["PZNO"].ToString();
 
-                    vCahe.ID = int.Parse(row["ID"].ToString());
-                    vCahe.InSchool = int.Parse(row["InSchool"].ToString());
-                    vCahe.FromTable = row["FromTable"].ToString();
-                    vCahe.CustomCode = "";
-                    vCahe.SiteAndAttendance = rSiteAndAttendance;
+                    vCache.ID = int.Parse(row["ID"].ToString());
+                    vCache.InSchool = int.Parse(row["InSchool"].ToString());
+                    vCache.FromTable = row["FromTable"].ToString();
+                    vCache.CustomCode = "";
+                    vCache.SiteAndAttendance = rSiteAndAttendance;
                     // Modes 3 and 4 keep each row's own database and tag it with the enterprise
                     // Code; other modes use the site database from GetDBName.
                     if (dtCom != null && (rSiteAndAttendance == "4" || rSiteAndAttendance == "3"))
                     {
-                        vCahe.DBName = row["db_name"].ToString();
-                        rows = dtCom.Select(string.Format("DBName='{0}'", vCahe.DBName));
+                        vCache.DBName = row["db_name"].ToString();
+                        rows = dtCom.Select(string.Format("DBName='{0}'", vCache.DBName));
                         if (rows.Length > 0)
                         {
-                            vCahe.CustomCode = rows[0]["Code"].ToString();
+                            vCache.CustomCode = rows[0]["Code"].ToString();
                         }
                         else
                         {
@@ -180,19 +180,19 @@ namespace DAL
                     }
                     else
                     {
-                        vCahe.DBName = rDBName;
+                        vCache.DBName = rDBName;
                     }
                     // DBNameStr is a ready-made "[name].dbo." prefix for cross-database SQL; with
                     // an empty database name it stays unset and queries run against the current
                     // database.
-                    if (!string.IsNullOrEmpty(vCahe.DBName))
+                    if (!string.IsNullOrEmpty(vCache.DBName))
                     {
-                        vCahe.DBNameStr = string.Format("[{0}].dbo.", vCahe.DBName);
+                        vCache.DBNameStr = string.Format("[{0}].dbo.", vCache.DBName);
                     }
 
-                    if (DBUtility.Util.IsYuFan(vCahe.machine_sn))
+                    if (DBUtility.Util.IsYuFan(vCache.machine_sn))
                     {
-                        vCahe.MachinesProduct = EnuMachinesProduct.Gz.ToString();
+                        vCache.MachinesProduct = EnuMachinesProduct.Gz.ToString();
                     }
 
                     // Failures in the extra lookups or the column check are swallowed so one bad
@@ -203,20 +203,20 @@ namespace DAL
                         // devType 200 devices in modes 2 to 4 carry their canteen device settings
                         // and, when FeeRuleID is positive, their fee rule, so payment requests
                         // need no further lookups.
-                        if ((rSiteAndAttendance == "2" || rSiteAndAttendance == "3" || rSiteAndAttendance == "4") && vCahe.devType == 200)
+                        if ((rSiteAndAttendance == "2" || rSiteAndAttendance == "3" || rSiteAndAttendance == "4") && vCache.devType == 200)
                         {
-                            var cyDeviceM = new cyDEVICE(vCahe.DBName);
-                            vCahe.smCyDEVICE = cyDeviceM.GetModelCache60(vCahe.machine_sn);
+                            var cyDeviceM = new cyDEVICE(vCache.DBName);
+                            vCache.smCyDEVICE = cyDeviceM.GetModelCache60(vCache.machine_sn);
 
                             // FeeRuleID may come back empty from the UNION or view; empty leaves
                             // the default, and zero or negative values load no rule.
                             if (row["FeeRuleID"].ToString() != "")
                             {
-                                vCahe.FeeRuleID = int.Parse(row["FeeRuleID"].ToString());
-                                if (vCahe.FeeRuleID > 0)
+                                vCache.FeeRuleID = int.Parse(row["FeeRuleID"].ToString());
+                                if (vCache.FeeRuleID > 0)
                                 {
-                                    var cyFaceFeeRuleM = new cyFaceFeeRule(vCahe.DBName);
-                                    vCahe.smCyFaceFeeRule = cyFaceFeeRuleM.GetModelCache60(vCahe.FeeRuleID);
+                                    var cyFaceFeeRuleM = new cyFaceFeeRule(vCache.DBName);
+                                    vCache.smCyFaceFeeRule = cyFaceFeeRuleM.GetModelCache60(vCache.FeeRuleID);
                                 }
                             }
 
@@ -226,13 +226,13 @@ namespace DAL
 
                         // Runs once per database name thanks to hasIniSqlDB, so calling it per row
                         // costs only a list lookup after the first device of each database.
-                        IniSql(vCahe.DBName, rSiteAndAttendance);
+                        IniSql(vCache.DBName, rSiteAndAttendance);
                     }
                     catch (Exception)
                     {
 
                     }
-                    myList.Add(vCahe);
+                    myList.Add(vCache);
                 }
 
             }
@@ -268,8 +268,7 @@ namespace DAL
 
             // Null when the cache has expired or was never built; an empty list is handled the
             // same way as null.
-            List<LTPCache> obj = (List<LTPCache>)DataCache.GetCache(Macdata);
-            myList = obj;
+            myList = (List<LTPCache>)DataCache.GetCache(Macdata);
             if (myList != null && myList.Count > 0)
             {
                 // Serial numbers are compared exactly, case included.
@@ -298,10 +297,9 @@ namespace DAL
                 // First use, or after expiry or ReSetMacCache: build the list, then search it.
                 Setcache();
 
-                object _obj = (List<LTPCache>)DataCache.GetCache(Macdata);
                 // Setcache always stores a list, so this is only null if the entry has already
                 // been evicted again.
-                nMyList = (List<LTPCache>)(_obj);
+                nMyList = (List<LTPCache>)DataCache.GetCache(Macdata);
 
                 LTPCache tCache = (from c in nMyList where c.machine_sn.Equals(sn) select c).FirstOrDefault();
                 if (tCache != null)
@@ -401,7 +399,7 @@ namespace DAL
             // One status per device serial and user, held for 5 minutes.
             string strKey = string.Format("GetCacheEmpStatus_{0}_{1}", sn, userid);
             object _obj = DataCache.GetCache(strKey);
-            int Status11 = 0;
+            int status = 0;
             // The cached value is returned unchanged when newStatus is outside 0 to 3, or when the
             // cached status is 1 or 2; so a stored 1 or 2 is not replaced by any new status until
             // it expires or is removed.
@@ -409,7 +407,7 @@ namespace DAL
             {
                 // The cached object is unboxed straight to int, so only int values may be stored
                 // under this key.
-                Status11 = (int)(_obj);
+                status = (int)(_obj);
             }
             else
             {
@@ -421,7 +419,7 @@ namespace DAL
                     // cached.
                     if (_obj == null || newStatus == 1 || newStatus == 2 || _obj.ToString() == "0")
                     {
-                        Status11 = newStatus;
+                        status = newStatus;
                         DataCache.SetCache(strKey, newStatus, DateTime.Now.AddMinutes(5), TimeSpan.Zero);
 
                     }
@@ -436,7 +434,7 @@ namespace DAL
                 }
 
             }
-            return Status11;
+            return status;
 
         }
         /// <summary>
@@ -478,17 +476,17 @@ namespace DAL
         /// <param name="sn"></param>
         /// <param name="comid"></param>
         /// <returns></returns>
-        public static string GetCacheEmpComid(string sn, int comid, string userid11)
+        public static string GetCacheEmpComid(string sn, int comid, string userid)
         {
 
             string re = "";
             // One value per device serial and comid, held for 5 minutes.
             string strKey = string.Format("GetCacheEmpComid_{0}_{1}", sn, comid);
             object _obj = DataCache.GetCache(strKey);
-            // A non-empty cached value is kept whatever userid11 is; the new value is only stored
-            // when nothing non-empty is cached, and then even an empty userid11 is stored and
+            // A non-empty cached value is kept whatever userid is; the new value is only stored
+            // when nothing non-empty is cached, and then even an empty userid is stored and
             // returned.
-            if (_obj != null && _obj.ToString() != "" && userid11 != "")
+            if (_obj != null && _obj.ToString() != "" && userid != "")
             {
                 re = (string)_obj;
             }
@@ -496,14 +494,14 @@ namespace DAL
             {
                 try
                 {
-                    if (_obj != null && _obj.ToString() != "" && userid11 == "")
+                    if (_obj != null && _obj.ToString() != "" && userid == "")
                     {
                         re = (string)_obj;
                     }
                     else
                     {
-                        re = userid11;
-                        DataCache.SetCache(strKey, userid11, DateTime.Now.AddMinutes(5), TimeSpan.Zero);
+                        re = userid;
+                        DataCache.SetCache(strKey, userid, DateTime.Now.AddMinutes(5), TimeSpan.Zero);
                     }
 
                 }
