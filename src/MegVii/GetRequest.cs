@@ -212,7 +212,7 @@ namespace DAL.MegVii
                             return "";
                         }
 
-                        rootInfo.auth_mode = 1; //人脸
+                        rootInfo.auth_mode = (int)Model.MegVii.auth_modeEnum.人脸; //人脸
                     }
                     else if (yzfs == "5")
                     {
@@ -222,7 +222,7 @@ namespace DAL.MegVii
                             Updata(-100, comid, "验证方式为卡号，但无卡号");
                             return "";
                         }
-                        rootInfo.auth_mode = 6;//卡号
+                        rootInfo.auth_mode = (int)Model.MegVii.auth_modeEnum.IC卡号;//卡号
                     }
                     else if (yzfs == "2")
                     {
@@ -703,13 +703,13 @@ namespace DAL.MegVii
         public Model.MegVii.SubscribePush_Down.DownJLTask GetJLFomrat(string sn, int comid, Model.MegVii.SubscribePush_Down.DownJLTask downTask)
         {
             string name = string.Format("GetJLFomrat_{0}_{1}", sn, comid);
-            object cacheEmp = LTP.Common.DataCache.GetCache(name);
-            Model.MegVii.SubscribePush_Down.DownJLTask Empjson = null;
+            object cacheTask = LTP.Common.DataCache.GetCache(name);
+            Model.MegVii.SubscribePush_Down.DownJLTask task = null;
             // Passing a null task only reads the cache. A non-null task replaces the cached one
             // and is returned.
-            if (cacheEmp != null && downTask == null)
+            if (cacheTask != null && downTask == null)
             {
-                Empjson = (Model.MegVii.SubscribePush_Down.DownJLTask)cacheEmp;
+                task = (Model.MegVii.SubscribePush_Down.DownJLTask)cacheTask;
             }
             else
             {
@@ -717,7 +717,7 @@ namespace DAL.MegVii
                 {
                     if (downTask != null)
                     {
-                        Empjson = downTask;
+                        task = downTask;
                         LTP.Common.DataCache.SetCache(name, downTask, DateTime.Now.AddMinutes(8), TimeSpan.Zero);
                     }
                 }
@@ -728,7 +728,7 @@ namespace DAL.MegVii
                 {
                 }
             }
-            return Empjson;
+            return task;
         }
 
 
