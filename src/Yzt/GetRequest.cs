@@ -137,9 +137,7 @@ namespace DAL.Yzt
             cache.GetCacheEmpComid(sn, comid, PersonID.Trim());
 
 
-            string strsssj = Newtonsoft.Json.JsonConvert.SerializeObject(loadroot);
-
-            return strsssj;
+            return Newtonsoft.Json.JsonConvert.SerializeObject(loadroot);
         }
 
         /// <summary>
@@ -150,7 +148,7 @@ namespace DAL.Yzt
         public string GetAddempsItem(string sn)
         {
             string str = "";
-            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", 105));
+            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", (int)Model.CommandNum.AEmp));
 
             if (tmp.Length > 0)
             {
@@ -416,7 +414,7 @@ namespace DAL.Yzt
         public string GetAddempsItemNew(string sn)
         {
             string str = "";
-            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", 105));
+            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", (int)Model.CommandNum.AEmp));
             if (tmp.Length > 0)
             {
             
@@ -614,7 +612,7 @@ namespace DAL.Yzt
         public string GetDeleteempsItem(string sn)
         {
 
-            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", 106));
+            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", (int)Model.CommandNum.DEMP));
 
             if (tmp.Length > 0)
             {
@@ -649,7 +647,7 @@ namespace DAL.Yzt
         /// </summary>
         public string GetDeleteallemps(string sn)
         {
-            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", 107));
+            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", (int)Model.CommandNum.BDelPerson));
             if (tmp.Length > 0)
             {
                 Model.Yzt.pushChangePersons.Root root = new Model.Yzt.pushChangePersons.Root();
@@ -684,7 +682,7 @@ namespace DAL.Yzt
         public string GetStartdev(string sn)
         {
 
-            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", 114));
+            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", (int)Model.CommandNum.Startdev));
 
             if (tmp.Length > 0)
             {
@@ -718,7 +716,7 @@ namespace DAL.Yzt
         /// </summary>
         public string GetDownjl(string sn)
         {
-            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", 102));
+            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", (int)Model.CommandNum.DATDjl));
 
             if (tmp.Length > 0)
             {
@@ -727,7 +725,7 @@ namespace DAL.Yzt
                 return "";
             }
 
-            tmp = dtCommand.Select(string.Format("CommandNum='{0}'", 101));
+            tmp = dtCommand.Select(string.Format("CommandNum='{0}'", (int)Model.CommandNum.QTXJL));
 
             if (tmp.Length > 0)
             {
@@ -736,7 +734,7 @@ namespace DAL.Yzt
                 return "";
             }
 
-            tmp = dtCommand.Select(string.Format("CommandNum='{0}'", 203));
+            tmp = dtCommand.Select(string.Format("CommandNum='{0}'", (int)Model.CommandNum.HQJLBC));
 
             if (tmp.Length > 0)
             {
@@ -753,7 +751,7 @@ namespace DAL.Yzt
 
         public string GetDevsUser(string sn)
         {
-            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", 133));
+            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", (int)Model.CommandNum.SUSER));
 
             if (tmp.Length > 0)
             {
@@ -778,7 +776,7 @@ namespace DAL.Yzt
         public string GetDevsInform(string sn)
         {
 
-            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", 119));
+            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", (int)Model.CommandNum.SDEV));
 
             if (tmp.Length > 0)
             {
@@ -819,7 +817,7 @@ namespace DAL.Yzt
 
         public string GetDeleteAll(string sn)
         {
-            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", 111));
+            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", (int)Model.CommandNum.CSJ));
 
             if (tmp.Length > 0)
             {
@@ -837,7 +835,7 @@ namespace DAL.Yzt
 
         public string upgradedevs(string sn)
         {
-            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", 117));
+            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", (int)Model.CommandNum.upd));
 
             if (tmp.Length > 0)
             {
@@ -856,7 +854,7 @@ namespace DAL.Yzt
         /// </summary>
         public string GetdevTime(string sn)
         {
-            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", 100));
+            DataRow[] tmp = dtCommand.Select(string.Format("CommandNum='{0}'", (int)Model.CommandNum.SYSTIME));
 
             if (tmp.Length > 0)
             {
