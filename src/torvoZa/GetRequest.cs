@@ -323,7 +323,7 @@ namespace DAL.torvoZa
                 long tmp1 = 0;
                 if (SiteAndAttendance.Equals("1"))
                 {
-                    DataTable dtTop = DtSelectTop(TOPcount, 105, dtCommand);
+                    DataTable dtTop = DtSelectTop(TOPcount, (int)Model.CommandNum.AEmp, dtCommand);
                     if (dtTop.Rows.Count > 0)
                     {
                         // count grows by every row read, including rows later rejected.
@@ -464,7 +464,7 @@ namespace DAL.torvoZa
                 #region -通道-
                 else
                 {
-                    DataTable dtTop = DtSelectTop(TOPcount, 105, dtCommand);
+                    DataTable dtTop = DtSelectTop(TOPcount, (int)Model.CommandNum.AEmp, dtCommand);
                     if (dtTop.Rows.Count > 0)
                     {
                         count = count + dtTop.Rows.Count;
@@ -768,7 +768,7 @@ namespace DAL.torvoZa
         public string GetServertime(string sn)
         {
             string ret = "";
-            DataTable dtTop = DtSelectTop(1, 100, dtCommand);
+            DataTable dtTop = DtSelectTop(1, (int)Model.CommandNum.SYSTIME, dtCommand);
             if (dtTop.Rows.Count > 0)
             {
                 string myCommanID = dtTop.Rows[0]["comid"].ToString();
@@ -800,7 +800,7 @@ namespace DAL.torvoZa
         {
             comid = "";
             string ret = "";
-            DataTable dtTop = DtSelectTop(1, 114, dtCommand);
+            DataTable dtTop = DtSelectTop(1, (int)Model.CommandNum.Startdev, dtCommand);
             if (dtTop.Rows.Count > 0)
             {
                 comid = dtTop.Rows[0]["comid"].ToString();
@@ -820,7 +820,7 @@ namespace DAL.torvoZa
         public string DeleteAllData(string sn)
         {
             string ret = "";
-            DataTable dtTop = DtSelectTop(1, 111, dtCommand);
+            DataTable dtTop = DtSelectTop(1, (int)Model.CommandNum.CSJ, dtCommand);
             if (dtTop.Rows.Count > 0)
             {
                 string myCommanID = dtTop.Rows[0]["comid"].ToString();
@@ -844,7 +844,7 @@ namespace DAL.torvoZa
         public string DeleteAllEmp(string sn)
         {
             string ret ="";
-            DataTable dtTop = DtSelectTop(1, 107, dtCommand);
+            DataTable dtTop = DtSelectTop(1, (int)Model.CommandNum.BDelPerson, dtCommand);
             if (dtTop.Rows.Count > 0)
             {
                 string myCommanID = dtTop.Rows[0]["comid"].ToString();
@@ -867,7 +867,7 @@ namespace DAL.torvoZa
         {
             string ret = "";
             // Only one 106 row is read, so the id lists below hold a single entry.
-            DataTable dtTop = DtSelectTop(1, 106, dtCommand);
+            DataTable dtTop = DtSelectTop(1, (int)Model.CommandNum.DEMP, dtCommand);
             if (dtTop.Rows.Count > 0)
             {
                 string ids = "";
@@ -918,7 +918,7 @@ namespace DAL.torvoZa
         public string GetDevsInform(string sn)
         {
             string ret = "";
-            DataTable dtTop = DtSelectTop(TOPcount, 119, dtCommand);
+            DataTable dtTop = DtSelectTop(TOPcount, (int)Model.CommandNum.SDEV, dtCommand);
             if (dtTop.Rows.Count > 0)
             {
                 string myCommanID = dtTop.Rows[0]["comid"].ToString();
@@ -964,7 +964,7 @@ namespace DAL.torvoZa
             }
             else
             {
-                DataTable dtTop = DtSelectTop(1, 133, dtCommand);
+                DataTable dtTop = DtSelectTop(1, (int)Model.CommandNum.SUSER, dtCommand);
                 if (dtTop.Rows.Count > 0)
                 {
                     stepInfo = new Model.torvoZa.macperson.macpersonPage();
@@ -1040,13 +1040,13 @@ namespace DAL.torvoZa
             }
             else
             {
-                DataTable dtTop = DtSelectTop(1, 102, dtCommand);
+                DataTable dtTop = DtSelectTop(1, (int)Model.CommandNum.DATDjl, dtCommand);
                 if (dtTop.Rows.Count == 0)
                 {
-                    dtTop = DtSelectTop(1, 101, dtCommand);
+                    dtTop = DtSelectTop(1, (int)Model.CommandNum.QTXJL, dtCommand);
                     if (dtTop.Rows.Count == 0)
                     {
-                        dtTop = DtSelectTop(1, 203, dtCommand);
+                        dtTop = DtSelectTop(1, (int)Model.CommandNum.HQJLBC, dtCommand);
                     }
                 }
 
@@ -1122,8 +1122,8 @@ namespace DAL.torvoZa
                 else
                 {
                     MacTask tmpMacTask = MacTaskLock.taskList[key];
-                    double sd = new TimeSpan(DateTime.Now.Ticks - tmpMacTask.createTime.Ticks).TotalMinutes;
-                    if (sd > min)
+                    double elapsedMinutes = new TimeSpan(DateTime.Now.Ticks - tmpMacTask.createTime.Ticks).TotalMinutes;
+                    if (elapsedMinutes > min)
                     {
                         tmpMacTask.createTime = DateTime.Now;
                         MacTaskLock.taskList[key] = tmpMacTask;
@@ -1160,7 +1160,7 @@ namespace DAL.torvoZa
         /// <returns></returns>
         public int UpdateSuccess(string comid)
         {
-            return Update(1, comid.ToString(), "执行成功");
+            return Update(1, comid, "执行成功");
         }
         /// <summary>
         /// Records firmware edition, user count and IP for this device serial. In mode "1" the
