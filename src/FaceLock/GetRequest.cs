@@ -20,7 +20,7 @@ namespace DAL.FaceLock
         /// are read first. TOPcount throws if the "count" app setting is absent or not numeric.
         /// </summary>
         private string SiteAndAttendance = cache.GetSiteAndAttendance();//模块1：考勤模块。模块2：门禁模块，模块3：访客模块
-        int TOPcount = int.Parse(ConfigurationManager.AppSettings["count"].ToString());
+        int TOPcount = int.Parse(ConfigurationManager.AppSettings["count"]);
         #region 构造函数
         Model.LTPCache LTPCacheInfo = null;
         protected string DBName = "";
@@ -319,7 +319,7 @@ namespace DAL.FaceLock
             string _Url = ConfigurationManager.AppSettings["BSUrl"].ToString(); 
             if (SiteAndAttendance.Equals("1"))
             {
-                DataTable dt = DtSelectTop(TOPcount, 105, dtCommand);
+                DataTable dt = DtSelectTop(TOPcount, (int)Model.CommandNum.AEmp, dtCommand);
                 if (dt.Rows.Count > 0)
                 {
                     count += dt.Rows.Count;
@@ -369,7 +369,7 @@ namespace DAL.FaceLock
             }
             else
             {
-                DataTable dt = DtSelectTop(TOPcount, 105, dtCommand);
+                DataTable dt = DtSelectTop(TOPcount, (int)Model.CommandNum.AEmp, dtCommand);
                 if (dt.Rows.Count > 0)
                 {
                     count += dt.Rows.Count;
@@ -444,7 +444,7 @@ namespace DAL.FaceLock
         public List<Model.FaceLock.Delquery> GetDeleteempsItem(string sn, int devtype)
         {
             // Each delete uses deleteType 1, keyed on EmpID as the user flag.
-            DataTable dt = DtSelectTop(TOPcount, 106, dtCommand);
+            DataTable dt = DtSelectTop(TOPcount, (int)Model.CommandNum.DEMP, dtCommand);
             List<Model.FaceLock.Delquery> DelqueryList = new List<Model.FaceLock.Delquery>();
             Model.FaceLock.Delquery DelqueryItem = new Model.FaceLock.Delquery();
             if (dt.Rows.Count > 0)
@@ -491,7 +491,7 @@ namespace DAL.FaceLock
         {
             Model.LTPCache m = cache.GetCache(sn);
             // Command 111 keeps only comid and comtype, the same as open-door.
-            DataTable dt = DtSelectTop(TOPcount, 111, dtCommand);
+            DataTable dt = DtSelectTop(TOPcount, (int)Model.CommandNum.CSJ, dtCommand);
             string tardat = Util.getJsonStr(dt);
             count += dt.Rows.Count;
             return tardat;
