@@ -19,7 +19,7 @@ namespace DAL.CountriesFace
                     new SqlParameter("@AddTime", Convert.ToString((object)model.AddTime)),
                     new SqlParameter("@TaskID", Convert.ToString((object)model.TaskID)),
                     new SqlParameter("@Account", Convert.ToString((object)model.Account))};
-            var text = DBUtility.DbHelperSQL.GetSingle(sql, parameters);
+            DBUtility.DbHelperSQL.GetSingle(sql, parameters);
         }
 
     }

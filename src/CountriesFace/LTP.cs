@@ -15,8 +15,8 @@ namespace DAL.CountriesFace
             {
                 UserInformationList = new List<Model.CountriesFace.UserInformation>();
                 string Sql = "SELECT  Account,Password,Token,CompanyId,CompanyCode  FROM dbo.UserInformation WHERE DeleteState=1 and  UserType=2";
-                var text = DBUtility.DbHelperSQL.Query(Sql);
-                var table = text.Tables[0];
+                var ds = DBUtility.DbHelperSQL.Query(Sql);
+                var table = ds.Tables[0];
                 UserInformationList = DBUtility.Util.ModelConvertHelper<Model.CountriesFace.UserInformation>.ConvertToModel(table);
               
                 global::LTP.Common.DataCache.SetCache(UserInformationCache, UserInformationList, DateTime.Now.AddMinutes(60), TimeSpan.Zero);
@@ -171,8 +171,8 @@ namespace DAL.CountriesFace
             {
                 DeviceInformationList = new List<Model.CountriesFace.Device>();
                 string Sql = "select  D.DeviceName,D.DeviceNumber,D.DeviceAreaName,D.CompanyId,D.CompanyCode,P.HttpUrl ,P.UnregisteredUrl\r\nfrom ProjectInformation as P inner join  Device  as d ON P.ID=D.CompanyId\r\nWHERE  DeleteState=1 AND DevicState=1  and d.DeleteFlag=0";
-                var text = DBUtility.DbHelperSQL.Query(Sql);
-                var table = text.Tables[0];
+                var ds = DBUtility.DbHelperSQL.Query(Sql);
+                var table = ds.Tables[0];
                 DeviceInformationList = DBUtility.Util.ModelConvertHelper<Model.CountriesFace.Device>.ConvertToModel(table);
                 global::LTP.Common.DataCache.SetCache(DeviceCache, DeviceInformationList, DateTime.Now.AddMinutes(120), TimeSpan.Zero); 
             }
