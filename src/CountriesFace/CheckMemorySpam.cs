@@ -113,7 +113,7 @@ namespace DAL.CountriesFace
         /// <summary>
         /// 每 MacTime分钟 更新
         /// </summary>
-        private static int min = ConfigurationManager.AppSettings["MacTime"] == null ? 5 : int.Parse(ConfigurationManager.AppSettings["MacTime"].ToString());
+        private static int min = ConfigurationManager.AppSettings["MacTime"] == null ? 5 : int.Parse(ConfigurationManager.AppSettings["MacTime"]);
         /// <summary>
         /// 更新连接时间
         /// </summary>

@@ -26,7 +26,7 @@ namespace DAL.CountriesFace
                 new SqlParameter("@TaskID", (object)model.TaskID ?? ""),
                 new SqlParameter("@Account", (object)model.Account ?? "")
             };
-            return DbHelperSQL.ExecuteSql(strSql.ToString(), parameters);
+            return DbHelperSQL.ExecuteSql(strSql, parameters);
         }
 
 
@@ -79,7 +79,7 @@ end
                 new SqlParameter("@Account", Account ?? ""),
                 new SqlParameter("@DeviceNumber", DeviceNumber ?? "")
             };
-            return DbHelperSQL.ExecuteSql(strSql.ToString(), parameters);
+            return DbHelperSQL.ExecuteSql(strSql, parameters);
         }
 	}
 }
