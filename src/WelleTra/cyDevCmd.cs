@@ -9,7 +9,7 @@ namespace DAL.WelleTra
     public class cyDevCmd
     {
         string SiteAndAttendance = cache.GetSiteAndAttendance();
-        int TOPcount = int.Parse(System.Configuration.ConfigurationManager.AppSettings["count"].ToString());
+        int TOPcount = int.Parse(System.Configuration.ConfigurationManager.AppSettings["count"]);
         Model.LTPCache LTPCacheInfo = null;
 
         protected string DBName = "";
